@@ -102,6 +102,9 @@ namespace Seldarel.AlnoNex
         /// </summary>
         internal static void SetColumns(DataGridView ReceiverTable)
         {
+            // Mono's DataGridView makes its columns anew when its handle is created, which on a
+            // hidden tab page happens only once the page is shown: the handle is made first.
+            IntPtr handle = ReceiverTable.Handle;
             ReceiverTable.Columns[0].Name = TabCol_ID;
             ReceiverTable.Columns[0].HeaderText = language.ModuleID;
             ReceiverTable.Columns[0].MinimumWidth = 80;

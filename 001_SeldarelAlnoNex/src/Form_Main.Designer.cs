@@ -62,6 +62,7 @@ namespace Seldarel.AlnoNex
             this.toolStripStatusLabel_TTPstatus.DoubleClickEnabled = true;
             this.toolStripStatusLabel_TTPstatus.ForeColor = System.Drawing.SystemColors.GrayText;
             this.toolStripStatusLabel_TTPstatus.Name = "toolStripStatusLabel_TTPstatus";
+            this.toolStripStatusLabel_TTPstatus.DoubleClick += new System.EventHandler(this.toolStripStatusLabel_TTPstatus_DoubleClick);
             // 
             // tabControl_Main
             // 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using UART;
+using TTR_Download;
 
 namespace Seldarel.AlnoNex
 {
@@ -110,6 +110,7 @@ namespace Seldarel.AlnoNex
             }
             byte[] txd = Message.Message;
             UInt32 id = Global.uInt32(txd, 1);
+            Global.form_repeater.RepeaterInfo(id, txd[7], txd[6] + "." + txd[5]);
             this.RepeaterInfo(id, txd[7], txd[6], txd[5]);
         }
 
@@ -178,11 +179,10 @@ namespace Seldarel.AlnoNex
                                     break;
                                 }
                             }
-                            // This break leaves the foreach over all receivers, not just this one.
-                            // Once the repeater is found, or a receiver has no free slot, the
-                            // remaining receivers are not checked.
+                            // A receiver that already holds the repeater, or has no free slot, is
+                            // skipped; the remaining receivers are still checked.
                             if (StillIn || EmptyPos == -1)
-                                break;
+                                continue;
 
                             // Slot layout: serial low word, serial high word, repeater number. It
                             // goes into the first empty slot found, so only one write happens per
@@ -248,10 +248,12 @@ namespace Seldarel.AlnoNex
 
         private void debug(Exception ex)
         {
+            Global.debug(ex);
         }
 
         private void debug(string msg)
         {
+            Global.debug(msg);
         }
 
         private void timer_GetInf_Tick(object sender, EventArgs e)
@@ -259,6 +261,11 @@ namespace Seldarel.AlnoNex
             // Broadcast info request to all devices (address uint.MaxValue). Replies arrive
             // through parseProtokol as eINF.
             Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecINF, uint.MaxValue, 0, 255, false);
+        }
+
+        private void toolStripStatusLabel_TTPstatus_DoubleClick(object sender, EventArgs e)
+        {
+            Global.form_repeater.UserDialog();
         }
 
         private void Form_Main_FormClosing(object sender, FormClosingEventArgs e)
@@ -276,7 +283,7 @@ namespace Seldarel.AlnoNex
                 return;
             if (!row.Update)
                 return;
-            Form_FirmwaredownloadTTx descrForm = new Form_FirmwaredownloadTTx("");
+            Form_FirmwaredownloadTTx descrForm = new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTRE, "");
             descrForm.ShowDialog();
         }
 

@@ -113,11 +113,11 @@ namespace Seldarel.AlnoNex
             this.timer_GetRepeaterInfo = new System.Windows.Forms.Timer(this.components);
             this.timer_SetRepeaterInfo = new System.Windows.Forms.Timer(this.components);
             this.label_repeaternummer = new Label();
-            this.label1 = new Label();
-            this.button1 = new Button();
-            this.button2 = new Button();
-            this.label2 = new Label();
-            this.label3 = new Label();
+            this.label1 = this.label_repeaternummer;
+            this.button1 = this.button_Cancel;
+            this.button2 = this.button_OK;
+            this.label2 = this.label_repeaternummer_SollIst;
+            this.label3 = this.label_Seriennummerüberschrift;
             base.SuspendLayout();
             this.label_Seriennummerüberschrift.Location = new Point(0, 0);
             this.label_Seriennummerüberschrift.Name = "label_Seriennummerüberschrift";

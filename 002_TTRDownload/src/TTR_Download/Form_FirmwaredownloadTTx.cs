@@ -67,9 +67,9 @@ namespace TTR_Download
                     openFileDialog_Firmwaredatei.Filter = "TTR-Firmware|TTR_*.hex;Flash löschen|clearflash*.hex";
 
                 comboBox_COMPort.Text = comPort;
-                // Selects the first listed port, so the comPort text set just before is only kept
-                // when no ports exist and this line throws.
-                comboBox_COMPort.SelectedIndex = 0;
+                // Selects the passed port where the list holds it, else the first listed port; the
+                // comPort text set just before is only kept when no ports exist and this line throws.
+                comboBox_COMPort.SelectedIndex = Math.Max(0, comboBox_COMPort.Items.IndexOf(comPort));
 
                 openFileDialog_Firmwaredatei.InitialDirectory = @"c:\testprogramme\ttr\firmware";
 
