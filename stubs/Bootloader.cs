@@ -1,7 +1,7 @@
 // Stand-in for a receiver's bootloader on its serial cable (part 002's TTRE download); not the
-// device's firmware. On "res1" it prompts for the program, then checks each line as an Intel-HEX
-// record, acknowledges it with 0x06 and keeps it; at the end-of-file record it reports the image
-// as received, or as corrupted when a record was bad.
+// device's firmware. On "res1", in any state, it prompts for the program, then checks each line
+// as an Intel-HEX record, acknowledges it with 0x06 and keeps it; at the end-of-file record it
+// reports the image as received, or as corrupted when a record was bad.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
@@ -39,10 +39,8 @@ namespace Stubs
 
                 string text = line.ToString();
                 line.Clear();
-                if (!programming)
+                if (text == "res1")
                 {
-                    if (text != "res1")
-                        continue;
                     Console.WriteLine("reset");
                     port.Write("TTR bootloader\r\nWaiting for program...\r\n");
                     programming = true;
@@ -50,6 +48,8 @@ namespace Stubs
                     image.Clear();
                     continue;
                 }
+                if (!programming)
+                    continue;
 
                 byte type;
                 if (!HexRecord.Check(text, out type))

@@ -14,7 +14,15 @@ cd "$(dirname "$0")/.."
 export LD_PRELOAD=$PWD/stubs/ptyshim.so MONO_IOMAP=all
 mkdir -p .run
 trap 'kill $(jobs -p) 2>/dev/null || true' EXIT
+trap 'exit 1' INT TERM HUP
 stub="mono stubs/bin/Debug/net48/Stubs.exe"
+
+# run <command...>: in the background with this script's input, so that a signal to the
+# script is handled at once and its stand-ins end with it
+run() {
+	"$@" <&0 &
+	wait $!
+}
 
 # pty <link> <name>: the pair, one end at <link>, the other at .run/<name>.tty
 pty() {
@@ -28,18 +36,18 @@ alnonex)
 	pty "COM$n" configurator
 	rm -f .run/configurator.in && mkfifo .run/configurator.in
 	$stub configurator .run/configurator.tty "${3:-stubs/installation.txt}" <> .run/configurator.in > .run/configurator.log 2>&1 &
-	mono 001_SeldarelAlnoNex/bin/Debug/net48/SeldarelAlnoNex.exe -COM"$n" ;;
+	run mono 001_SeldarelAlnoNex/bin/Debug/net48/SeldarelAlnoNex.exe -COM"$n" ;;
 ttrdownload)
 	n=${2:-9}
 	pty "/dev/ttyUSB$n" bootloader
 	$stub bootloader .run/bootloader.tty > .run/bootloader.log 2>&1 &
-	mono 002_TTRDownload/bin/Debug/net48/TTRDownload.exe ;;
+	run mono 002_TTRDownload/bin/Debug/net48/TTRDownload.exe ;;
 configurator)
 	pty "$2" configurator
-	$stub configurator .run/configurator.tty "${3:-stubs/installation.txt}" ;;
+	run $stub configurator .run/configurator.tty "${3:-stubs/installation.txt}" ;;
 bootloader)
 	pty "$2" bootloader
-	$stub bootloader .run/bootloader.tty ;;
+	run $stub bootloader .run/bootloader.tty ;;
 *)
 	sed -n '2,10p' "$0"; exit 2 ;;
 esac

@@ -102,8 +102,8 @@ namespace Seldarel.AlnoNex
 						// within about a second.
 						if (Global.Break || Break) return;
 					}
-					// Reconnects with fixed credentials, not with the stored mUser and mPassword.
-					Connect(mUrl, "seldarel", "admin");
+					// Logs in again with the stored credentials.
+					Connect(mUrl, mUser, mPassword);
 					if (receiver != null && _connState == ConnectionState.Connected) {
 						telnetReader = new Thread(readTelnet);
 						telnetReader.Name = mUrl + " TelnetReader";

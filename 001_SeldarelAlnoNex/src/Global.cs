@@ -886,9 +886,9 @@ namespace Seldarel.AlnoNex
 			for (int i = 0; i < textBox.Text.Length; )
 				if (ExclusionList.Contains(textBox.Text[i]))
 				{
-					// Keeps the caret on the same character after characters in front of it are
-					// removed.
-					if (i <= cursorPos)
+					// Only a character removed in front of the caret moves it back, so the caret
+					// stays on its character.
+					if (i < cursorPos)
 						--cursorPos;
 
 					textBox.Text = textBox.Text.Remove(i, 1);

@@ -19,7 +19,7 @@ namespace Seldarel.AlnoNex
 				// splits.
 				if (Separator.Length > 0 && Separator[0] == 160) Separator = ".";
 				String[] parts = txt.Split(new string[] { Separator }, StringSplitOptions.None);
-				if (parts.Length == 0 && txt.Contains(".")) parts = txt.Split(".".ToArray(), StringSplitOptions.None);
+				if (parts.Length == 1 && txt.Contains(".")) parts = txt.Split(".".ToArray(), StringSplitOptions.None);
 				if (parts.Length == 4 || parts.Length == 2) {
 					harwareType = 1;
 				}
@@ -67,9 +67,9 @@ namespace Seldarel.AlnoNex
 
 		public static bool IsSerialnumberValid(UInt32 Serialnumber)
 		{
-			// Only the low 27 bits are checked, so a number with just a hardware type and no
-			// serial part counts as invalid.
-			return ((Serialnumber & 0x07FFFFFF) == 0) ? false : true;
+			// Only the low 28 bits, the serial part, are checked, so a number with just a
+			// hardware type and no serial part counts as invalid.
+			return ((Serialnumber & 0x0FFFFFFF) == 0) ? false : true;
 		}
 	}
 }

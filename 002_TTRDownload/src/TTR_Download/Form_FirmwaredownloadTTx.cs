@@ -64,7 +64,7 @@ namespace TTR_Download
                     this.Text = "Firmwaredownload Configurator";
                 }
                 else
-                    openFileDialog_Firmwaredatei.Filter = "TTR-Firmware|TTR_*.hex;Flash löschen|clearflash*.hex";
+                    openFileDialog_Firmwaredatei.Filter = "TTR-Firmware|TTR_*.hex|Flash löschen|clearflash*.hex";
 
                 comboBox_COMPort.Text = comPort;
                 // Selects the passed port where the list holds it, else the first listed port; the
