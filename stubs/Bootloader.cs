@@ -22,6 +22,7 @@ namespace Stubs
         public void Run()
         {
             port.Open();
+            Console.WriteLine("bootloader on " + port.PortName);
             bool programming = false, corrupted = false;
             List<string> image = new List<string>();
             StringBuilder line = new StringBuilder();

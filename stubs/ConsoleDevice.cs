@@ -23,8 +23,9 @@ namespace Stubs
         public void Run()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 23);
+            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Start();
-            Console.WriteLine("listening");
+            Console.WriteLine("console on 127.0.0.1:23");
             while (true)
             {
                 TcpClient client = listener.AcceptTcpClient();

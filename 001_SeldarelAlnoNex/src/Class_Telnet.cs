@@ -253,6 +253,9 @@ namespace Seldarel.AlnoNex
 					Global.debug("Telnet responseoutput: " + strInput);
 					if (!strInput.Contains("Logged in successfully")) throw new Exception("Login not successfully");
 
+					// A failed attempt before this one closed the session; this login opens it again,
+					// so that its reader runs.
+					Break = false;
 					eventState = ConnectionState.Connected;
 				} catch (Exception ex) {
 					Global.debug(ex);

@@ -1,0 +1,169 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using AlnoNex.Tests;
+using TTR_Download;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TTRDownload.Tests
+{
+    /// <summary>
+    /// Part 002 as its Program starts it, with a receiver bootloader stand-in on one listed port
+    /// and nothing behind another.
+    /// </summary>
+    public sealed class DownloadWindow : ProgramWindow, IDisposable
+    {
+        public const string Bootloader = "/dev/ttyUSB81", Silent = "/dev/ttyUSB82";
+        internal static Device Loader, Nothing;
+
+        public DownloadWindow() : base(Ports())
+        {
+        }
+
+        private static System.Reflection.Assembly Ports()
+        {
+            Loader = new Device(Bootloader, "bootloader");
+            Nothing = new Device(Silent, null);
+            return typeof(Form_FirmwaredownloadTTx).Assembly;
+        }
+
+        /// <summary>
+        /// A hex file of count data records and the end record, CR LF lines; bad spoils one checksum.
+        /// </summary>
+        public static string HexFile(int count, bool bad = false)
+        {
+            Func<int, byte[], byte, string> record = (address, data, type) =>
+            {
+                byte[] bytes = new byte[] { (byte)data.Length, (byte)(address >> 8), (byte)address, type }.Concat(data).ToArray();
+                return ":" + string.Concat(bytes.Select(b => b.ToString("X2"))) + ((byte)-bytes.Sum(b => b)).ToString("X2");
+            };
+            string[] lines = Enumerable.Range(0, count).Select(i => record(i * 16, Enumerable.Range(i, 16).Select(b => (byte)b).ToArray(), 0)).Concat(new[] { record(0, new byte[0], 1) }).ToArray();
+            if (bad)
+                lines[count / 2] = lines[count / 2].Substring(0, lines[count / 2].Length - 2) + "00";
+            string file = Path.Combine(Path.GetTempPath(), "TTR_" + Guid.NewGuid().ToString("N") + ".hex");
+            File.WriteAllText(file, string.Join("\r\n", lines) + "\r\n");
+            return file;
+        }
+
+        public void Dispose()
+        {
+            Loader.Dispose();
+            Nothing.Dispose();
+        }
+    }
+
+    public class DownloadTests : IClassFixture<DownloadWindow>
+    {
+        private readonly DownloadWindow app;
+        private readonly ComboBox port;
+        private readonly TextBox file;
+        private readonly Button download;
+        private readonly RichTextBox log;
+
+        public DownloadTests(DownloadWindow app)
+        {
+            this.app = app;
+            port = app.Find<ComboBox>("comboBox_COMPort");
+            file = app.Find<TextBox>("textBox_Firmwaredatei");
+            download = app.Find<Button>("button_Download");
+            log = app.Find<RichTextBox>("richTextBox_Debug");
+        }
+
+        private void Choose(string portName, string fileName)
+        {
+            app.Ui(() => { port.SelectedItem = portName; file.Text = fileName; });
+        }
+
+        private Color ColorOf(string text)
+        {
+            return app.Ui(() =>
+            {
+                log.Select(log.Text.IndexOf(text), text.Length);
+                return log.SelectionColor;
+            });
+        }
+
+        [Fact]
+        public void Hex_file_goes_to_the_bootloader_line_by_line()
+        {
+            Choose(DownloadWindow.Bootloader, DownloadWindow.HexFile(300));
+            app.Ui(() => download.PerformClick());
+
+            DownloadWindow.Loader.WaitFor("Image received: 301 records");
+            string text = app.Ui(() => log.Text);
+            Assert.Contains("Waiting for program...", text);
+            Assert.Contains("Image received (301 records)", text);
+            Assert.True(text.Count(c => c == '.') > 50, "progress dots");
+            Assert.Equal(Color.Blue, ColorOf("Image received"));
+            Assert.Equal(0, app.Ui(() => app.Find<ProgressBar>("progressBar").Value));
+        }
+
+        [Fact]
+        public void Bad_record_ends_in_red_and_a_port_without_device_fails()
+        {
+            Choose(DownloadWindow.Bootloader, DownloadWindow.HexFile(40, true));
+            app.Ui(() => download.PerformClick());
+            Assert.Equal(Color.Red, ColorOf("Image corrupted"));
+
+            Choose(DownloadWindow.Silent, DownloadWindow.HexFile(40));
+            app.Click(() => download.PerformClick());
+            app.Answer("Update FAILED", "OK", 30);
+            Assert.Contains("Update FAILED: Timeout", app.Ui(() => log.Text));
+        }
+
+        [Fact]
+        public void Cancel_ends_a_running_download_as_failed()
+        {
+            Choose(DownloadWindow.Bootloader, DownloadWindow.HexFile(5000));
+            app.Click(() => download.PerformClick());
+            Assert.True(Device.Eventually(() => app.Ui(() => log.Text).Contains("Sending Firmware")));
+
+            // A real click: Cancel throws from its handler, which only the message loop hands on.
+            Button cancel = app.Find<Button>("button_Cancel");
+            Point point = app.Ui(() => cancel.PointToScreen(new Point(cancel.Width / 2, cancel.Height / 2)));
+            System.Diagnostics.Process.Start("xdotool", "mousemove " + point.X + " " + point.Y + " click 1").WaitForExit();
+            app.Answer("Update FAILED", "OK");
+            Assert.Contains("Update FAILED: Abbruch", app.Ui(() => log.Text));
+            Assert.DoesNotContain(DownloadWindow.Loader.Output, l => l.Contains("5001 records"));
+        }
+
+        [Fact]
+        public void Download_needs_an_existing_hex_file_and_a_port()
+        {
+            string hex = DownloadWindow.HexFile(1), txt = Path.ChangeExtension(hex, ".txt");
+            File.Copy(hex, txt);
+            Choose(DownloadWindow.Bootloader, txt);
+            Assert.False(app.Ui(() => download.Enabled));
+            Choose(DownloadWindow.Bootloader, hex + "x.hex");
+            Assert.False(app.Ui(() => download.Enabled));
+            Choose(DownloadWindow.Bootloader, hex);
+            Assert.True(app.Ui(() => download.Enabled));
+            app.Ui(() => port.SelectedIndex = -1);
+            Assert.False(app.Ui(() => download.Enabled));
+        }
+
+        /// <summary>
+        /// The configurator's own firmware, for a caller that passes TTTyp.TTP and its port.
+        /// </summary>
+        [Fact]
+        public void Configurator_firmware_goes_to_the_port_the_caller_passed()
+        {
+            string data = Path.GetTempFileName();
+            File.WriteAllText(data, "channel 7\n");
+            using (var configurator = new Device("/dev/ttyUSB83", "configurator", data))
+            {
+                Form_FirmwaredownloadTTx ttp = app.Ui(() => new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTP, configurator.Port));
+                app.Ui(() => ttp.Show());
+                Assert.Equal(configurator.Port, app.Ui(() => ttp.Controls["comboBox_COMPort"].Text));
+                app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = DownloadWindow.HexFile(60));
+                app.Ui(() => ((Button)ttp.Controls["button_Download"]).PerformClick());
+                configurator.WaitFor("flash: image received, 61 records");
+                app.Ui(() => ttp.Dispose());
+            }
+        }
+    }
+}
