@@ -12,13 +12,13 @@ using Xunit;
 namespace TTRDownload.Tests
 {
     /// <summary>
-    /// Part 002 as its Program starts it, with a receiver bootloader stand-in on one listed port
-    /// and nothing behind another.
+    /// Part 002 as its Program starts it, with a receiver bootloader stand-in on one listed port,
+    /// nothing behind another, and a configurator stand-in on a third.
     /// </summary>
     public sealed class DownloadWindow : ProgramWindow, IDisposable
     {
         public const string Bootloader = "/dev/ttyUSB81", Silent = "/dev/ttyUSB82";
-        internal static Device Loader, Nothing;
+        internal static Device Loader, Nothing, Configurator;
 
         public DownloadWindow() : base(Ports())
         {
@@ -26,6 +26,10 @@ namespace TTRDownload.Tests
 
         private static System.Reflection.Assembly Ports()
         {
+            string data = Path.GetTempFileName();
+            File.WriteAllText(data, "channel 7\n");
+            // Made first, so that Mono lists its port after the others.
+            Configurator = new Device("/dev/ttyUSB83", "configurator", data);
             Loader = new Device(Bootloader, "bootloader");
             Nothing = new Device(Silent, null);
             return typeof(Form_FirmwaredownloadTTx).Assembly;
@@ -53,6 +57,7 @@ namespace TTRDownload.Tests
         {
             Loader.Dispose();
             Nothing.Dispose();
+            Configurator.Dispose();
         }
     }
 
@@ -134,6 +139,11 @@ namespace TTRDownload.Tests
         [Fact]
         public void Download_needs_an_existing_hex_file_and_a_port()
         {
+            // A window made as Program makes it has the first listed port selected.
+            Form_FirmwaredownloadTTx fresh = app.Ui(() => new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTRE, "COM1:"));
+            Assert.Equal(System.IO.Ports.SerialPort.GetPortNames()[0], app.Ui(() => ((ComboBox)fresh.Controls["comboBox_COMPort"]).SelectedItem));
+            app.Ui(() => fresh.Dispose());
+
             string hex = DownloadWindow.HexFile(1), txt = Path.ChangeExtension(hex, ".txt");
             File.Copy(hex, txt);
             Choose(DownloadWindow.Bootloader, txt);
@@ -152,18 +162,15 @@ namespace TTRDownload.Tests
         [Fact]
         public void Configurator_firmware_goes_to_the_port_the_caller_passed()
         {
-            string data = Path.GetTempFileName();
-            File.WriteAllText(data, "channel 7\n");
-            using (var configurator = new Device("/dev/ttyUSB83", "configurator", data))
-            {
-                Form_FirmwaredownloadTTx ttp = app.Ui(() => new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTP, configurator.Port));
-                app.Ui(() => ttp.Show());
-                Assert.Equal(configurator.Port, app.Ui(() => ttp.Controls["comboBox_COMPort"].Text));
-                app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = DownloadWindow.HexFile(60));
-                app.Ui(() => ((Button)ttp.Controls["button_Download"]).PerformClick());
-                configurator.WaitFor("flash: image received, 61 records");
-                app.Ui(() => ttp.Dispose());
-            }
+            Device configurator = DownloadWindow.Configurator;
+            Assert.NotEqual(configurator.Port, System.IO.Ports.SerialPort.GetPortNames()[0]);
+            Form_FirmwaredownloadTTx ttp = app.Ui(() => new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTP, configurator.Port));
+            app.Ui(() => ttp.Show());
+            Assert.Equal(configurator.Port, app.Ui(() => ttp.Controls["comboBox_COMPort"].Text));
+            app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = DownloadWindow.HexFile(60));
+            app.Ui(() => ((Button)ttp.Controls["button_Download"]).PerformClick());
+            configurator.WaitFor("flash: image received, 61 records");
+            app.Ui(() => ttp.Dispose());
         }
     }
 }
