@@ -69,13 +69,9 @@ namespace AlnoNex.Tests
         /// </summary>
         public string WaitFor(string text, int seconds = 15)
         {
-            for (int i = 0; i < seconds * 10; i++)
-            {
-                string line = Output.FirstOrDefault(l => l.Contains(text));
-                if (line != null)
-                    return line;
-                Thread.Sleep(100);
-            }
+            string line = null;
+            if (Eventually(() => (line = Output.FirstOrDefault(l => l.Contains(text))) != null, seconds))
+                return line;
             throw new TimeoutException("stand-in never wrote \"" + text + "\"; it wrote:\n" + string.Join("\n", Output));
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
 using System.Text;
@@ -136,7 +137,7 @@ namespace Seldarel.AlnoNex
         private void ReadFrames(object state)
         {
             SerialPort readPort = (SerialPort)state;
-            System.Collections.Generic.List<byte> frame = null;
+            List<byte> frame = null;
             int last = -1;
             bool dle = false;
 
@@ -160,7 +161,7 @@ namespace Seldarel.AlnoNex
                 {
                     if (b == STX && last == STX)
                     {
-                        frame = new System.Collections.Generic.List<byte>();
+                        frame = new List<byte>();
                         dle = false;
                     }
                     last = b;
