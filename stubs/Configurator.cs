@@ -35,7 +35,8 @@ namespace Stubs
             public bool Locked;
             public Dictionary<int, ushort> Registers = new Dictionary<int, ushort>();
             public Dictionary<int, ushort> NV = new Dictionary<int, ushort>();
-            public TimeSpan ClockOffset = new DateTime(2000, 1, 1) - DateTime.UtcNow;
+            // Without a "clock" line the clock runs from the current time (UTC), as a set clock would.
+            public TimeSpan ClockOffset;
 
             public DateTime Clock { get { return DateTime.UtcNow + ClockOffset; } }
             public bool OnRadio { get { return Kind != "module"; } }
