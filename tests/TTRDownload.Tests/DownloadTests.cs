@@ -35,24 +35,6 @@ namespace TTRDownload.Tests
             return typeof(Form_FirmwaredownloadTTx).Assembly;
         }
 
-        /// <summary>
-        /// A hex file of count data records and the end record, CR LF lines; bad spoils one checksum.
-        /// </summary>
-        public static string HexFile(int count, bool bad = false)
-        {
-            Func<int, byte[], byte, string> record = (address, data, type) =>
-            {
-                byte[] bytes = new byte[] { (byte)data.Length, (byte)(address >> 8), (byte)address, type }.Concat(data).ToArray();
-                return ":" + string.Concat(bytes.Select(b => b.ToString("X2"))) + ((byte)-bytes.Sum(b => b)).ToString("X2");
-            };
-            string[] lines = Enumerable.Range(0, count).Select(i => record(i * 16, Enumerable.Range(i, 16).Select(b => (byte)b).ToArray(), 0)).Concat(new[] { record(0, new byte[0], 1) }).ToArray();
-            if (bad)
-                lines[count / 2] = lines[count / 2].Substring(0, lines[count / 2].Length - 2) + "00";
-            string file = Path.Combine(Path.GetTempPath(), "TTR_" + Guid.NewGuid().ToString("N") + ".hex");
-            File.WriteAllText(file, string.Join("\r\n", lines) + "\r\n");
-            return file;
-        }
-
         public void Dispose()
         {
             Loader.Dispose();
@@ -95,7 +77,7 @@ namespace TTRDownload.Tests
         [Fact]
         public void Hex_file_goes_to_the_bootloader_line_by_line()
         {
-            Choose(DownloadWindow.Bootloader, DownloadWindow.HexFile(300));
+            Choose(DownloadWindow.Bootloader, Device.HexFile(300));
             app.Ui(() => download.PerformClick());
 
             DownloadWindow.Loader.WaitFor("Image received: 301 records");
@@ -110,11 +92,11 @@ namespace TTRDownload.Tests
         [Fact]
         public void Bad_record_ends_in_red_and_a_port_without_device_fails()
         {
-            Choose(DownloadWindow.Bootloader, DownloadWindow.HexFile(40, true));
+            Choose(DownloadWindow.Bootloader, Device.HexFile(40, true));
             app.Ui(() => download.PerformClick());
             Assert.Equal(Color.Red, ColorOf("Image corrupted"));
 
-            Choose(DownloadWindow.Silent, DownloadWindow.HexFile(40));
+            Choose(DownloadWindow.Silent, Device.HexFile(40));
             app.Click(() => download.PerformClick());
             app.Answer("Update FAILED", "OK", 30);
             Assert.Contains("Update FAILED: Timeout", app.Ui(() => log.Text));
@@ -123,14 +105,11 @@ namespace TTRDownload.Tests
         [Fact]
         public void Cancel_ends_a_running_download_as_failed()
         {
-            Choose(DownloadWindow.Bootloader, DownloadWindow.HexFile(5000));
+            Choose(DownloadWindow.Bootloader, Device.HexFile(5000));
             app.Click(() => download.PerformClick());
             Assert.True(Device.Eventually(() => app.Ui(() => log.Text).Contains("Sending Firmware")));
 
-            // A real click: Cancel throws from its handler, which only the message loop hands on.
-            Button cancel = app.Find<Button>("button_Cancel");
-            Point point = app.Ui(() => cancel.PointToScreen(new Point(cancel.Width / 2, cancel.Height / 2)));
-            System.Diagnostics.Process.Start("xdotool", "mousemove " + point.X + " " + point.Y + " click 1").WaitForExit();
+            app.ClickOnScreen(app.Find<Button>("button_Cancel"));
             app.Answer("Update FAILED", "OK");
             Assert.Contains("Update FAILED: Abbruch", app.Ui(() => log.Text));
             Assert.DoesNotContain(DownloadWindow.Loader.Output, l => l.Contains("5001 records"));
@@ -143,8 +122,11 @@ namespace TTRDownload.Tests
             Form_FirmwaredownloadTTx fresh = app.Ui(() => new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTRE, "COM1:"));
             Assert.Equal(System.IO.Ports.SerialPort.GetPortNames()[0], app.Ui(() => ((ComboBox)fresh.Controls["comboBox_COMPort"]).SelectedItem));
             app.Ui(() => fresh.Dispose());
+            // The version line tells the day the program was built.
+            string built = app.Ui(() => File.GetLastWriteTime(typeof(Form_FirmwaredownloadTTx).Assembly.Location).ToString("dd/MM/yyyy"));
+            Assert.Contains(" (" + built + " ", app.Ui(() => app.Find<TextBox>("txtVersion").Text));
 
-            string hex = DownloadWindow.HexFile(1), txt = Path.ChangeExtension(hex, ".txt");
+            string hex = Device.HexFile(1), txt = Path.ChangeExtension(hex, ".txt");
             File.Copy(hex, txt);
             Choose(DownloadWindow.Bootloader, txt);
             Assert.False(app.Ui(() => download.Enabled));
@@ -167,7 +149,7 @@ namespace TTRDownload.Tests
             Form_FirmwaredownloadTTx ttp = app.Ui(() => new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTP, configurator.Port));
             app.Ui(() => ttp.Show());
             Assert.Equal(configurator.Port, app.Ui(() => ttp.Controls["comboBox_COMPort"].Text));
-            app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = DownloadWindow.HexFile(60));
+            app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = Device.HexFile(60));
             app.Ui(() => ((Button)ttp.Controls["button_Download"]).PerformClick());
             configurator.WaitFor("flash: image received, 61 records");
             app.Ui(() => ttp.Dispose());
