@@ -91,6 +91,24 @@ namespace AlnoNex.Tests
             }
         }
 
+        /// <summary>
+        /// A hex file of count data records and the end record, CR LF lines; bad spoils one checksum.
+        /// </summary>
+        public static string HexFile(int count, bool bad = false)
+        {
+            Func<int, byte[], byte, string> record = (address, data, type) =>
+            {
+                byte[] bytes = new byte[] { (byte)data.Length, (byte)(address >> 8), (byte)address, type }.Concat(data).ToArray();
+                return ":" + string.Concat(bytes.Select(b => b.ToString("X2"))) + ((byte)-bytes.Sum(b => b)).ToString("X2");
+            };
+            string[] lines = Enumerable.Range(0, count).Select(i => record(i * 16, Enumerable.Range(i, 16).Select(b => (byte)b).ToArray(), 0)).Concat(new[] { record(0, new byte[0], 1) }).ToArray();
+            if (bad)
+                lines[count / 2] = lines[count / 2].Substring(0, lines[count / 2].Length - 2) + "00";
+            string file = Path.Combine(Path.GetTempPath(), "TTR_" + Guid.NewGuid().ToString("N") + ".hex");
+            File.WriteAllText(file, string.Join("\r\n", lines) + "\r\n");
+            return file;
+        }
+
         private static string FindRoot(string dir)
         {
             while (!File.Exists(Path.Combine(dir, "AlnoNex.sln")))

@@ -43,6 +43,16 @@ namespace AlnoNex.Tests
             Window.BeginInvoke(action);
         }
 
+        /// <summary>
+        /// A real click at the control's middle: an exception from its handler is then handed on
+        /// by the message loop, as for a user's click.
+        /// </summary>
+        public void ClickOnScreen(Control control)
+        {
+            System.Drawing.Point point = Ui(() => control.PointToScreen(new System.Drawing.Point(control.Width / 2, control.Height / 2)));
+            System.Diagnostics.Process.Start("xdotool", "mousemove " + point.X + " " + point.Y + " click 1").WaitForExit();
+        }
+
         public T Find<T>(string name) where T : Control
         {
             return Ui(() => (T)Window.Controls.Find(name, true)[0]);

@@ -49,6 +49,9 @@ nv 10 80
         public static readonly string DebugFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "AlnoNex");
 
         internal Device Configurator;
+        // A receiver's bootloader on a port that is there before the program starts, so that the
+        // configurator's listener passes it over.
+        internal static Device Bootloader;
         private int portNumber = 70;
 
         public MainWindow() : base(LastSession())
@@ -77,6 +80,7 @@ nv 10 80
                 File.Delete(file);
             File.WriteAllBytes(Path.Combine(DebugFolder, "AlnoNexServiceDebug.txt"), new byte[3 * 1024 * 1024]);
             File.WriteAllText(Path.Combine(DebugFolder, "oldAlnoNexServiceDebug.txt"), "");
+            Bootloader = new Device("/dev/ttyS70", "bootloader");
             return typeof(Form_Main).Assembly;
         }
 
@@ -125,6 +129,7 @@ nv 10 80
             string size = Ui(() => Form.Size.ToString());
             Ui(() => Form.Close());
             Configurator.Dispose();
+            Bootloader.Dispose();
             Assert.Equal(size, Global.registryGetOption(Global.LAST_SELECTED_SIZE));
         }
     }

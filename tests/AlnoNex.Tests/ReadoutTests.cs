@@ -76,7 +76,17 @@ namespace AlnoNex.Tests
             int row = app.RowOf("dataGridView_Receiver", 1000009);
             app.Click(() => ProgramWindow.Raise(receivers, "OnCellClick", new DataGridViewCellEventArgs(0, row)));
             Form download = app.WaitForWindow(f => f is TTR_Download.Form_FirmwaredownloadTTx);
-            app.Ui(() => download.Close());
+
+            // A download started there and cancelled ends as failed; this window goes on.
+            app.Ui(() => { ((ComboBox)download.Controls["comboBox_COMPort"]).SelectedItem = MainWindow.Bootloader.Port; download.Controls["textBox_Firmwaredatei"].Text = Device.HexFile(5000); });
+            app.Click(() => ((Button)download.Controls["button_Download"]).PerformClick());
+            Assert.True(Device.Eventually(() => app.Ui(() => download.Controls["richTextBox_Debug"].Text).Contains("Sending Firmware")));
+            app.ClickOnScreen(download.Controls["button_Cancel"]);
+            app.Answer("Update FAILED", "OK");
+            Assert.Contains("Update FAILED: Abbruch", app.Ui(() => download.Controls["richTextBox_Debug"].Text));
+            Assert.True(Device.Eventually(() => app.Ui(() => !download.Visible)));
+            Assert.Equal("Configurator on " + app.Port, app.Status);
+            Assert.DoesNotContain(app.Configurator.Output, l => l.Contains("command 0x91 0"));
 
             app.Form.parseProtokol(info(0, 95));
             Assert.True(Device.Eventually(batteryTab));
