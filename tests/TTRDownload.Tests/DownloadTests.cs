@@ -123,7 +123,7 @@ namespace TTRDownload.Tests
             Assert.Equal(System.IO.Ports.SerialPort.GetPortNames()[0], app.Ui(() => ((ComboBox)fresh.Controls["comboBox_COMPort"]).SelectedItem));
             app.Ui(() => fresh.Dispose());
             // The version line tells the day the program was built.
-            string built = app.Ui(() => File.GetLastWriteTime(typeof(Form_FirmwaredownloadTTx).Assembly.Location).ToString("dd/MM/yyyy"));
+            string built = File.GetLastWriteTime(typeof(Form_FirmwaredownloadTTx).Assembly.Location).ToString("dd/MM/yyyy");
             Assert.Contains(" (" + built + " ", app.Ui(() => app.Find<TextBox>("txtVersion").Text));
 
             string hex = Device.HexFile(1), txt = Path.ChangeExtension(hex, ".txt");
