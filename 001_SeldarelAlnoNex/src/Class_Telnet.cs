@@ -67,6 +67,7 @@ namespace Seldarel.AlnoNex
 			if (reconnect) checkConnection.Change(15000, 15000);
 
 			errTxt = "";
+			receiver = Receiver;
 			try {
 				Connect(Url, User, Password);
 			} catch (Exception ex) {
@@ -74,7 +75,6 @@ namespace Seldarel.AlnoNex
 				Global.debug(ex);
 				return;
 			}
-			receiver = Receiver;
 			if (Receiver != null) {
 				telnetReader = new Thread(readTelnet);
 				telnetReader.Name = Url + " TelnetReader";
@@ -84,11 +84,13 @@ namespace Seldarel.AlnoNex
 
 		private void checkConnection_tick(object state)
 		{
-			// The state still says Connected but the socket is gone. Report Closed, then clear
-			// Break again, because Close sets it and would otherwise block the reconnect below.
+			// The state still says Connected but the socket is gone. Report Closed, let the reader
+			// end, then clear Break again, because Close sets it and would otherwise block the
+			// reconnect below.
 			if (_connState == ConnectionState.Connected && !this.Connected) {
 				eventState = ConnectionState.Closed;
 				Close();
+				if (telnetReader != null) telnetReader.Join();
 				Break = false;
 			}
 			if (reconnect && !Connected && !Break) {
@@ -172,9 +174,9 @@ namespace Seldarel.AlnoNex
 				return false;
 			}
 			if (receiver != null) {
-				// A new reader starts only when none is running, which avoids two threads reading
+				// A new reader starts only when none is alive, which avoids two threads reading
 				// the same stream.
-				if (telnetReader == null || telnetReader.ThreadState != ThreadState.Running) {
+				if (telnetReader == null || !telnetReader.IsAlive) {
 					telnetReader = new Thread(readTelnet);
 					telnetReader.Name = Url + " TelnetReader";
 					telnetReader.Start();
@@ -253,14 +255,22 @@ namespace Seldarel.AlnoNex
 					Global.debug("Telnet responseoutput: " + strInput);
 					if (!strInput.Contains("Logged in successfully")) throw new Exception("Login not successfully");
 
-					// A failed attempt before this one closed the session; this login opens it again,
-					// so that its reader runs.
+					// A failed attempt before this one closed the session and stopped the poll; this
+					// login opens it again, so that its reader runs and a later drop is seen.
 					Break = false;
+					if (reconnect) checkConnection.Change(15000, 15000);
 					eventState = ConnectionState.Connected;
 				} catch (Exception ex) {
 					Global.debug(ex);
 					Close();
-					if (RetryCount == 0) throw ex;
+					if (RetryCount == 0) {
+						// With reconnect on, the poll tries again later.
+						if (reconnect) {
+							Break = false;
+							checkConnection.Change(15000, 15000);
+						}
+						throw ex;
+					}
 					continue;
 				}
 				break;

@@ -285,6 +285,7 @@ namespace Seldarel.AlnoNex
                 return;
             Form_FirmwaredownloadTTx descrForm = new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTRE, "");
             descrForm.ShowDialog();
+            descrForm.Dispose();
         }
 
         int ReadOutBreak = 0;
@@ -309,7 +310,8 @@ namespace Seldarel.AlnoNex
 
         private void backgroundWorker_ReadOut_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            List<Class_ReceiverTableRow> rows = new List<Class_ReceiverTableRow>(this.ReceiverTab);
+            // Copied on the UI thread, which adds the rows.
+            List<Class_ReceiverTableRow> rows = (List<Class_ReceiverTableRow>)this.Invoke(new Func<List<Class_ReceiverTableRow>>(() => new List<Class_ReceiverTableRow>(this.ReceiverTab)));
 
             int Fails = 0;
             foreach (Class_ReceiverTableRow row in rows)
@@ -328,7 +330,10 @@ namespace Seldarel.AlnoNex
                         {
                             ushort[] Data;
                             if (!Global.TTP.ReadAdr(SeriNr, 4, 1, out Data))
+                            {
+                                Global.actionList.Remove("Readout Receiver " + Modul.SeriennummerToString(SeriNr, false));
                                 continue;
+                            }
                             // Bit 8 of register 4 selects the receiver type. TTR4 has a larger
                             // fourth table (100 entries instead of 50).
                             TTRtype = ((Data[0] & 256) == 0) ? TTRType.TTR : TTRType.TTR4;
@@ -501,10 +506,8 @@ namespace Seldarel.AlnoNex
                         }
                         catch (Exception ex)
                         {
+                            // An exception ends this receiver's readout; the next receiver is read.
                             Global.debug(ex);
-                            // Any exception ends the whole readout, not just the current receiver.
-                            // The progress bar and action list entry are then not reset.
-                            return;
                         }
                         Global.debug(row.Seriennummer + ": " + Nerrs + " / " + Errs);
                         Global.setProgressBar(0);

@@ -259,8 +259,8 @@ namespace Seldarel.AlnoNex
 
         /// <summary>
         /// Lets the user pick one repeater and assigns it Repeaternummer. It returns null on
-        /// Cancel, when no radio button is checked, or when Soll differs from Repeaternummer once
-        /// sending ends.
+        /// Cancel, when no radio button is checked, or when the repeater's reported number (Ist)
+        /// differs from Repeaternummer once sending ends.
         /// </summary>
         internal Repeater UserSelection(byte Repeaternummer)
         {
@@ -312,7 +312,7 @@ namespace Seldarel.AlnoNex
                         Application.DoEvents();
                         Thread.Sleep(100);
                     }
-                    bool flag4 = repeater.SollReapeaternumer != Repeaternummer;
+                    bool flag4 = repeater.IstRepeaternummer != Repeaternummer;
                     if (flag4)
                     {
                         result = null;

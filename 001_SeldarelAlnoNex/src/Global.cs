@@ -236,10 +236,10 @@ namespace Seldarel.AlnoNex
 					if (RootPath.Length < 1)
 						return false;
 
-					regKey = Registry.CurrentUser.OpenSubKey(RootPath[0]);
+					regKey = Registry.CurrentUser.OpenSubKey(RootPath[0], true);
 
-					for (int i = 1; i < RootPath.Length - 1; i++)
-						regKey = regKey.OpenSubKey(RootPath[i]);
+					for (int i = 1; i < RootPath.Length; i++)
+						regKey = regKey.OpenSubKey(RootPath[i], true);
 				}
 
 				// Every path element but the last is a subkey; the last one is the value name. The
@@ -282,7 +282,7 @@ namespace Seldarel.AlnoNex
 
 					regKey = Registry.CurrentUser.OpenSubKey(RootPath[0]);
 
-					for (int i = 1; i < RootPath.Length - 1; i++)
+					for (int i = 1; i < RootPath.Length; i++)
 						regKey = regKey.OpenSubKey(RootPath[i]);
 				}
 
@@ -356,7 +356,9 @@ namespace Seldarel.AlnoNex
 							System.Threading.Thread.Sleep(250);
 
 
-						MessageReceived_EventArgs message = messageQueue.Dequeue();
+						MessageReceived_EventArgs message;
+						lock (MessageQueue_locker)
+							message = messageQueue.Dequeue();
 
 						try
 						{
@@ -400,9 +402,9 @@ namespace Seldarel.AlnoNex
 			#endregion
 
 
-			messageQueue.Enqueue(e);
 			lock (MessageQueue_locker)
 			{
+				messageQueue.Enqueue(e);
 				// Wakes the worker early instead of leaving it to its 500 ms timeout.
 				System.Threading.Monitor.Pulse(MessageQueue_locker);
 			}
@@ -1513,10 +1515,10 @@ namespace Seldarel.AlnoNex
 				if (timeValue >= 1440)
 					return false;
 
-				// A time of 0 makes the method read both words again, and it keeps doing so until
-				// the device reports a nonzero time.
-				if (timeValue == 0)
-					return getRTC(out rtcTime, Kanal, Seriennummer);
+				// A time of 0 is midnight: the date is read once more, as the day may have turned
+				// between the two reads.
+				if (timeValue == 0 && !TTP.ReadNV(0, 66, out dateValue, ref Seriennummer, Kanal))
+					return false;
 
 				try
 				{

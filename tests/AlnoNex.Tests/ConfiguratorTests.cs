@@ -66,6 +66,15 @@ namespace AlnoNex.Tests
             DateTime rtc;
             Assert.True(Global.getRTC(out rtc, Class_TTP.KANAL.INDUKTIVSCHNITTSTELLE));
             Assert.InRange((DateTime.UtcNow - rtc).TotalSeconds, 0, 120);
+
+            // Just after midnight the clock reads 00:00 at once.
+            uint serial = 0;
+            foreach (var word in new[] { Tuple.Create(66, 0x0005), Tuple.Create(68, 0x1500), Tuple.Create(71, 0x2403) })
+                Assert.True(Global.TTP.WriteNV((ushort)word.Item2, (byte)word.Item1, ref serial, Class_TTP.KANAL.INDUKTIVSCHNITTSTELLE));
+            DateTime start = DateTime.UtcNow;
+            Assert.True(Global.getRTC(out rtc, Class_TTP.KANAL.INDUKTIVSCHNITTSTELLE));
+            Assert.Equal(new DateTime(2024, 3, 15), rtc);
+            Assert.InRange((DateTime.UtcNow - start).TotalSeconds, 0, 10);
         }
 
         [Fact]

@@ -40,5 +40,22 @@ namespace AlnoNex.Tests
             app.Answer("Transfer error", "Cancel", 40);
             Assert.Equal("2", app.Ui(() => dialog.Controls["label_IstRepeaternummer_" + second].Text));
         }
+
+        [Fact]
+        public void Repeater_chosen_for_a_number_that_it_refuses_is_not_returned()
+        {
+            Form_Repeater.Repeater chosen = new Form_Repeater.Repeater();
+            bool returned = false;
+            app.Click(() => { chosen = Global.form_repeater.UserSelection(6); returned = true; });
+            Form dialog = app.WaitForWindow(f => f is Form_Repeater && f.Visible);
+            string locked = "radioButton_Select_" + Modul.SeriennummerToString(2000002, false);
+            Assert.True(Device.Eventually(() => app.Ui(() => dialog.Controls.ContainsKey(locked))));
+            app.Ui(() => ((RadioButton)dialog.Controls[locked]).PerformClick());
+            app.Answer("Repeater", "Übernehmen");
+
+            app.Answer("Transfer error", "Cancel", 40);
+            Assert.True(Device.Eventually(() => returned));
+            Assert.Null(chosen);
+        }
     }
 }

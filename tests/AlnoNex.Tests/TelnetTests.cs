@@ -40,6 +40,12 @@ namespace AlnoNex.Tests
                 Assert.True(Device.Eventually(() => { lock (answers) return answers.Any(a => a.Contains("OK version\r\n")); }));
                 session.Close();
                 Assert.Equal(new[] { Class_Telnet.ConnectionState.Closed }, states.ToArray());
+
+                // Connected again after Close, the session passes answers on again.
+                Assert.True(session.Connect("127.0.0.1", out error, "service", "secret"));
+                Assert.True(session.Send("again"));
+                Assert.True(Device.Eventually(() => { lock (answers) return answers.Any(a => a.Contains("OK again\r\n")); }));
+                session.Close();
             }
         }
 
@@ -61,6 +67,29 @@ namespace AlnoNex.Tests
                     Assert.True(Device.Eventually(() => session.Connected));
                     Assert.True(session.Send("back"));
                     Assert.True(Device.Eventually(() => { lock (answers) return answers.Any(a => a.Contains("OK back")); }));
+                }
+            }
+            finally
+            {
+                session.Close();
+            }
+        }
+
+        [Fact]
+        public void Session_started_before_its_device_logs_in_once_the_device_is_there()
+        {
+            var answers = new List<string>();
+            string error;
+            var session = new Class_Telnet("127.0.0.1", out error, (sender, text) => { lock (answers) answers.Add(text); }, true, "service", "secret");
+            try
+            {
+                Assert.NotEqual("", error);
+                using (var device = new Device(null, "console", "service", "secret"))
+                {
+                    device.WaitFor("logged in: service", 75);
+                    Assert.True(Device.Eventually(() => session.Connected));
+                    Assert.True(session.Send("first"));
+                    Assert.True(Device.Eventually(() => { lock (answers) return answers.Any(a => a.Contains("OK first")); }));
                 }
             }
             finally

@@ -62,6 +62,16 @@ namespace AlnoNex.Tests
                 app.Answer("Language changed", "Cancel");
             }
             Assert.Equal("", Global.registryGetOption(Global.LAST_SELECTED_CULTURE));
+
+            // An option under a root path of the caller's goes under the root's last key.
+            string[] root = { "Software", "Seldarel" };
+            Assert.True(Global.registrySetOption("probe", "1", root));
+            Assert.Equal("1", Global.registryGetOption("probe", root));
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Seldarel", true))
+            {
+                Assert.Equal("1", key.GetValue("probe"));
+                key.DeleteValue("probe");
+            }
         }
     }
 }
