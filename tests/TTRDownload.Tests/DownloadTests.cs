@@ -87,6 +87,19 @@ namespace TTRDownload.Tests
             Assert.True(text.Count(c => c == '.') > 50, "progress dots");
             Assert.Equal(Color.Blue, ColorOf("Image received"));
             Assert.Equal(0, app.Ui(() => app.Find<ProgressBar>("progressBar").Value));
+
+            // A file with LF line ends goes through as well.
+            Choose(DownloadWindow.Bootloader, LineFeedsOnly(Device.HexFile(320)));
+            app.Click(() => download.PerformClick());
+            DownloadWindow.Loader.WaitFor("Image received: 321 records");
+            Assert.True(Device.Eventually(() => app.Ui(() => log.Text).Contains("Image received (321 records)")));
+            Assert.DoesNotContain("FAILED", app.Ui(() => log.Text));
+        }
+
+        private static string LineFeedsOnly(string file)
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\r\n", "\n"));
+            return file;
         }
 
         [Fact]
@@ -152,6 +165,10 @@ namespace TTRDownload.Tests
             app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = Device.HexFile(60));
             app.Ui(() => ((Button)ttp.Controls["button_Download"]).PerformClick());
             configurator.WaitFor("flash: image received, 61 records");
+
+            app.Ui(() => ttp.Controls["textBox_Firmwaredatei"].Text = LineFeedsOnly(Device.HexFile(70)));
+            app.Click(() => ((Button)ttp.Controls["button_Download"]).PerformClick());
+            configurator.WaitFor("flash: image received, 71 records", 40);
             app.Ui(() => ttp.Dispose());
         }
     }

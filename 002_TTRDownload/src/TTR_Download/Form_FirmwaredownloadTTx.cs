@@ -41,8 +41,7 @@ namespace TTR_Download
             DateTime buildTime = new DateTime(2000, 1, 1).AddDays(ver.Build).AddSeconds(ver.Revision * 2);
 
 
-            // Any failure here, including a missing or empty port list, is swallowed and leaves
-            // the form partly set up.
+            // Any failure here is swallowed and leaves the form partly set up.
             try
             {
                 // Revision counts local standard time, so an hour is added while daylight saving
@@ -68,8 +67,9 @@ namespace TTR_Download
 
                 comboBox_COMPort.Text = comPort;
                 // Selects the passed port where the list holds it, else the first listed port; the
-                // comPort text set just before is only kept when no ports exist and this line throws.
-                comboBox_COMPort.SelectedIndex = Math.Max(0, comboBox_COMPort.Items.IndexOf(comPort));
+                // comPort text set just before is only kept when no ports exist.
+                if (comboBox_COMPort.Items.Count > 0)
+                    comboBox_COMPort.SelectedIndex = Math.Max(0, comboBox_COMPort.Items.IndexOf(comPort));
 
                 openFileDialog_Firmwaredatei.InitialDirectory = @"c:\testprogramme\ttr\firmware";
 
@@ -241,10 +241,11 @@ namespace TTR_Download
                     }
 
                     // Assumes CRLF line ends: a 43-char line adds 45 bytes, and in a 4500-byte
-                    // file the bar moves 1 percent.
+                    // file the bar moves 1 percent. With LF line ends the count runs ahead of the
+                    // file, so it stops at 100.
                     filepos += line.Length + 2;
 
-                    int newpercent = (int)(100 * filepos / fileInfo.Length);
+                    int newpercent = (int)Math.Min(100, 100 * filepos / fileInfo.Length);
 
                     // A dot is logged only when the whole percentage changes, so at most about 100
                     // dots appear.
@@ -390,7 +391,7 @@ namespace TTR_Download
                         // Unlike the TTRE path, skipped lines do not advance progress here.
                         filepos += (line.Length + 2);
 
-                        progressBar.Value = (int)(100 * filepos / fileInfo.Length);
+                        progressBar.Value = (int)Math.Min(100, 100 * filepos / fileInfo.Length);
                         Application.DoEvents();
                     }
                 }
@@ -422,10 +423,10 @@ namespace TTR_Download
 
             progressBar.Value = 0;
             button_Download.Enabled = true;
-            button_Cancel.Enabled = true;
+            button_Cancel.Enabled = false;
             button_openFile.Enabled = true;
             textBox_Firmwaredatei.Enabled = true;
-            comboBox_COMPort.Enabled = true;
+            comboBox_COMPort.Enabled = false;
 
             try
             {
