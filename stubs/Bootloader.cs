@@ -1,4 +1,4 @@
-// Stand-in for a receiver's bootloader on its serial cable (part 002's TTRE download); not the
+// Stand-in for a receiver's bootloader on its serial cable (TTRDownload's TTRE download); not the
 // device's firmware. On "res1", in any state, it prompts for the program, then checks each line
 // as an Intel-HEX record, acknowledges it with 0x06 and keeps it; at the end-of-file record it
 // reports the image as received, or as corrupted when a record was bad.

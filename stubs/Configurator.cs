@@ -2,7 +2,7 @@
 // and battery modules. Not the device's firmware: a plain program that answers the frames that
 // Class_TTP sends, from the state that it loads from a data file (see installation.txt) and keeps
 // in memory; every change is printed. Frames: STX STX, channel, message, DLE ETX, a DLE in the
-// data sent twice. The frame STX STX 240 DLE ETX starts the flash mode (part 002's configurator
+// data sent twice. The frame STX STX 240 DLE ETX starts the flash mode (TTRDownload's configurator
 // download): each line is checked and acknowledged as the bootloader stand-in does, a 0 byte ends it.
 // Lines on standard input: "go" presses the GO button, "place <serial>" places the configurator
 // on that node, "place" alone lifts it off.

@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
 # Starts a program of this repository, or a device stand-in alone, each stand-in on one end of
 # a pseudo-terminal pair made with socat (see README.md):
-#   stubs/start.sh alnonex [n] [data file]      part 001, the configurator stand-in on ./COM<n> (5)
-#   stubs/start.sh ttrdownload [n]              part 002, the bootloader stand-in on /dev/ttyUSB<n> (9)
+#   stubs/start.sh alnonex [n] [data file]      AlnoNex Service, the configurator stand-in on ./COM<n> (5)
+#   stubs/start.sh ttrdownload [n]              TTRDownload, the bootloader stand-in on /dev/ttyUSB<n> (9)
 #   stubs/start.sh configurator <link> [data]   the configurator stand-in alone, commands on stdin
 #   stubs/start.sh bootloader <link>            the receiver bootloader stand-in alone
-# The stand-ins write to .run/<name>.log; with part 001, commands for the configurator stand-in
+# The stand-ins write to .run/<name>.log; with AlnoNex Service, commands for the configurator stand-in
 # go to .run/configurator.in, e.g.: echo go > .run/configurator.in
 set -e
 cd "$(dirname "$0")/.."
@@ -36,12 +36,12 @@ alnonex)
 	pty "COM$n" configurator
 	rm -f .run/configurator.in && mkfifo .run/configurator.in
 	$stub configurator .run/configurator.tty "${3:-stubs/installation.txt}" <> .run/configurator.in > .run/configurator.log 2>&1 &
-	run mono 001_SeldarelAlnoNex/bin/Debug/net48/SeldarelAlnoNex.exe -COM"$n" ;;
+	run mono SeldarelAlnoNex/bin/Debug/net48/SeldarelAlnoNex.exe -COM"$n" ;;
 ttrdownload)
 	n=${2:-9}
 	pty "/dev/ttyUSB$n" bootloader
 	$stub bootloader .run/bootloader.tty > .run/bootloader.log 2>&1 &
-	run mono 002_TTRDownload/bin/Debug/net48/TTRDownload.exe ;;
+	run mono TTRDownload/bin/Debug/net48/TTRDownload.exe ;;
 configurator)
 	pty "$2" configurator
 	run $stub configurator .run/configurator.tty "${3:-stubs/installation.txt}" ;;

@@ -7,7 +7,7 @@ using Microsoft.Win32;
 using Seldarel.AlnoNex;
 using Xunit;
 
-// Global is static and its window thread is one: every test of part 001 runs in one collection.
+// Global is static and its window thread is one: every test of AlnoNex Service runs in one collection.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AlnoNex.Tests
@@ -16,7 +16,7 @@ namespace AlnoNex.Tests
     public class MainWindowCollection : ICollectionFixture<MainWindow> { }
 
     /// <summary>
-    /// Part 001 as its Program starts it: Form_Main on its own window thread. Its configurator is
+    /// AlnoNex Service as its Program starts it: Form_Main on its own window thread. Its configurator is
     /// the stand-in with the installation below, reported by TTP_Listener when its port appears.
     /// </summary>
     public sealed class MainWindow : ProgramWindow, IDisposable

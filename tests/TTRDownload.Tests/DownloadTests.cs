@@ -12,7 +12,7 @@ using Xunit;
 namespace TTRDownload.Tests
 {
     /// <summary>
-    /// Part 002 as its Program starts it, with a receiver bootloader stand-in on one listed port,
+    /// TTRDownload as its Program starts it, with a receiver bootloader stand-in on one listed port,
     /// nothing behind another, and a configurator stand-in on a third.
     /// </summary>
     public sealed class DownloadWindow : ProgramWindow, IDisposable
