@@ -21,7 +21,7 @@ namespace Seldarel.AlnoNex
 
             public string FirmwareVersion;
 
-            public byte SollReapeaternumer;
+            public byte SollRepeaternummer;
 
             public byte IstRepeaternummer;
 
@@ -38,7 +38,7 @@ namespace Seldarel.AlnoNex
         /// </summary>
         private static List<Repeater> RepeaterList;
 
-        private byte SetRepeaterInfoTryCount = 5;
+        private byte SetRepeaterInfoTryCount = SetRepeaterInfoTrys;
 
         /// <summary>
         /// -1 means the user sets numbers freely. Any other value is the number UserSelection
@@ -62,16 +62,6 @@ namespace Seldarel.AlnoNex
 
         private Label label_repeaternummer;
 
-        private Label label1;
-
-        private Button button1;
-
-        private Button button2;
-
-        private Label label2;
-
-        private Label label3;
-
         private bool mSelectVisible;
 
         /// <summary>
@@ -83,8 +73,7 @@ namespace Seldarel.AlnoNex
                 mSelectVisible = value;
                 foreach (Control control in this.Controls)
                 {
-                    bool flag = control is RadioButton;
-                    if (flag)
+                    if (control is RadioButton)
                     {
                         control.Visible = value;
                     }
@@ -94,8 +83,7 @@ namespace Seldarel.AlnoNex
 
         protected override void Dispose(bool disposing)
         {
-            bool flag = disposing && this.components != null;
-            if (flag)
+            if (disposing && this.components != null)
             {
                 this.components.Dispose();
             }
@@ -113,91 +101,57 @@ namespace Seldarel.AlnoNex
             this.timer_GetRepeaterInfo = new System.Windows.Forms.Timer(this.components);
             this.timer_SetRepeaterInfo = new System.Windows.Forms.Timer(this.components);
             this.label_repeaternummer = new Label();
-            this.label1 = this.label_repeaternummer;
-            this.button1 = this.button_Cancel;
-            this.button2 = this.button_OK;
-            this.label2 = this.label_repeaternummer_SollIst;
-            this.label3 = this.label_Seriennummerüberschrift;
             base.SuspendLayout();
-            this.label_Seriennummerüberschrift.Location = new Point(0, 0);
+            this.label_Seriennummerüberschrift.AutoSize = true;
+            this.label_Seriennummerüberschrift.ImeMode = ImeMode.NoControl;
+            this.label_Seriennummerüberschrift.Location = new Point(25, 10);
             this.label_Seriennummerüberschrift.Name = "label_Seriennummerüberschrift";
-            this.label_Seriennummerüberschrift.Size = new Size(100, 23);
-            this.label_Seriennummerüberschrift.TabIndex = 4;
-            this.label_repeaternummer_SollIst.Location = new Point(0, 0);
+            this.label_Seriennummerüberschrift.Size = new Size(65, 13);
+            this.label_Seriennummerüberschrift.TabIndex = 6;
+            this.label_Seriennummerüberschrift.Text = "Repeater ID";
+            this.label_repeaternummer_SollIst.AutoSize = true;
+            this.label_repeaternummer_SollIst.ImeMode = ImeMode.NoControl;
+            this.label_repeaternummer_SollIst.Location = new Point(112, 10);
             this.label_repeaternummer_SollIst.Name = "label_repeaternummer_SollIst";
-            this.label_repeaternummer_SollIst.Size = new Size(100, 23);
-            this.label_repeaternummer_SollIst.TabIndex = 3;
+            this.label_repeaternummer_SollIst.Size = new Size(99, 26);
+            this.label_repeaternummer_SollIst.TabIndex = 7;
+            this.label_repeaternummer_SollIst.Text = "Repeater - Nummer\r\n    Soll            Ist";
+            this.button_OK.Anchor = AnchorStyles.Bottom;
             this.button_OK.DialogResult = DialogResult.OK;
-            this.button_OK.Location = new Point(0, 0);
+            this.button_OK.ImeMode = ImeMode.NoControl;
+            this.button_OK.Location = new Point(12, 83);
             this.button_OK.Name = "button_OK";
-            this.button_OK.Size = new Size(75, 23);
-            this.button_OK.TabIndex = 2;
+            this.button_OK.Size = new Size(96, 24);
+            this.button_OK.TabIndex = 8;
+            this.button_OK.Text = "Übernehmen";
             this.button_OK.UseVisualStyleBackColor = true;
             this.button_OK.Click += this.button_OK_Click;
+            this.button_Cancel.Anchor = AnchorStyles.Bottom;
             this.button_Cancel.DialogResult = DialogResult.Cancel;
-            this.button_Cancel.Location = new Point(0, 0);
+            this.button_Cancel.ImeMode = ImeMode.NoControl;
+            this.button_Cancel.Location = new Point(114, 83);
             this.button_Cancel.Name = "button_Cancel";
-            this.button_Cancel.Size = new Size(75, 23);
-            this.button_Cancel.TabIndex = 1;
+            this.button_Cancel.Size = new Size(96, 24);
+            this.button_Cancel.TabIndex = 9;
+            this.button_Cancel.Text = "Abbrechen";
             this.button_Cancel.UseVisualStyleBackColor = true;
             this.button_Cancel.Click += this.button_Cancel_Click;
             this.timer_GetRepeaterInfo.Interval = 5000;
             this.timer_GetRepeaterInfo.Tick += this.timer_GetRepeaterInfo_Tick;
             this.timer_SetRepeaterInfo.Interval = 2500;
             this.timer_SetRepeaterInfo.Tick += this.timer_SetRepeaterInfo_Tick;
-            this.label_repeaternummer.Location = new Point(0, 0);
+            this.label_repeaternummer.AutoSize = true;
+            this.label_repeaternummer.ImeMode = ImeMode.NoControl;
+            this.label_repeaternummer.Location = new Point(123, 10);
             this.label_repeaternummer.Name = "label_repeaternummer";
-            this.label_repeaternummer.Size = new Size(100, 23);
-            this.label_repeaternummer.TabIndex = 0;
-            this.label1.AutoSize = true;
-            this.label1.ImeMode = ImeMode.NoControl;
-            this.label1.Location = new Point(123, 10);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(88, 13);
-            this.label1.TabIndex = 10;
-            this.label1.Text = "Repeaternummer";
-            this.button1.Anchor = AnchorStyles.Bottom;
-            this.button1.DialogResult = DialogResult.Cancel;
-            this.button1.ImeMode = ImeMode.NoControl;
-            this.button1.Location = new Point(114, 83);
-            this.button1.Name = "button1";
-            this.button1.Size = new Size(96, 24);
-            this.button1.TabIndex = 9;
-            this.button1.Text = "Abbrechen";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button2.Anchor = AnchorStyles.Bottom;
-            this.button2.DialogResult = DialogResult.OK;
-            this.button2.ImeMode = ImeMode.NoControl;
-            this.button2.Location = new Point(12, 83);
-            this.button2.Name = "button2";
-            this.button2.Size = new Size(96, 24);
-            this.button2.TabIndex = 8;
-            this.button2.Text = "Übernehmen";
-            this.button2.UseVisualStyleBackColor = true;
-            this.label2.AutoSize = true;
-            this.label2.ImeMode = ImeMode.NoControl;
-            this.label2.Location = new Point(112, 10);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(99, 26);
-            this.label2.TabIndex = 7;
-            this.label2.Text = "Repeater - Nummer\r\n    Soll            Ist";
-            this.label3.AutoSize = true;
-            this.label3.ImeMode = ImeMode.NoControl;
-            this.label3.Location = new Point(25, 10);
-            this.label3.Name = "label3";
-            this.label3.Size = new Size(65, 13);
-            this.label3.TabIndex = 6;
-            this.label3.Text = "Repeater ID";
+            this.label_repeaternummer.Size = new Size(88, 13);
+            this.label_repeaternummer.TabIndex = 10;
+            this.label_repeaternummer.Text = "Repeaternummer";
             base.AcceptButton = this.button_OK;
             base.AutoScaleDimensions = new SizeF(6f, 13f);
             base.AutoScaleMode = AutoScaleMode.Font;
             base.CancelButton = this.button_Cancel;
             base.ClientSize = new Size(226, 119);
-            base.Controls.Add(this.label1);
-            base.Controls.Add(this.button1);
-            base.Controls.Add(this.button2);
-            base.Controls.Add(this.label2);
-            base.Controls.Add(this.label3);
             base.Controls.Add(this.label_repeaternummer);
             base.Controls.Add(this.button_Cancel);
             base.Controls.Add(this.button_OK);
@@ -228,13 +182,13 @@ namespace Seldarel.AlnoNex
             this.label_repeaternummer_SollIst.Visible = true;
             this.SelectVisible = false;
             this.mFixRepeaternumber = -1;
-            this.numericUpDown_Reapeaternumer_Enabled = true;
+            this.numericUpDown_Repeaternummer_Enabled = true;
             // Runs one tick at once so the first request goes out without waiting the 5000 ms
             // interval.
             this.timer_GetRepeaterInfo_Tick(null, null);
             this.timer_GetRepeaterInfo.Start();
             // The send timer counts this down, so it is reset on every opening.
-            this.SetRepeaterInfoTryCount = 5;
+            this.SetRepeaterInfoTryCount = SetRepeaterInfoTrys;
             this.showDialog();
         }
 
@@ -244,8 +198,7 @@ namespace Seldarel.AlnoNex
             {
                 // Up-downs are found by name, and they are shown only when no fixed number is
                 // being assigned.
-                bool flag = control.Name.Contains("numericUpDown_Reapeaternumer");
-                if (flag)
+                if (control.Name.Contains("numericUpDown_Repeaternummer"))
                 {
                     control.Visible = (this.mFixRepeaternumber == -1);
                 }
@@ -267,17 +220,16 @@ namespace Seldarel.AlnoNex
             this.label_repeaternummer.Visible = true;
             this.label_repeaternummer_SollIst.Visible = false;
             this.SelectVisible = true;
-            this.mFixRepeaternumber = (int)Repeaternummer;
-            this.numericUpDown_Reapeaternumer_Enabled = false;
+            this.mFixRepeaternumber = Repeaternummer;
+            this.numericUpDown_Repeaternummer_Enabled = false;
             this.radioButton_Select_Uncheck();
             this.timer_GetRepeaterInfo_Tick(null, null);
             this.timer_GetRepeaterInfo.Start();
             // OK stays disabled until a radio button is clicked.
             this.button_OK.Enabled = false;
-            this.SetRepeaterInfoTryCount = 5;
-            bool flag = this.showDialog() == DialogResult.Cancel;
+            this.SetRepeaterInfoTryCount = SetRepeaterInfoTrys;
             Repeater result;
-            if (flag)
+            if (this.showDialog() == DialogResult.Cancel)
             {
                 result = null;
             }
@@ -289,20 +241,18 @@ namespace Seldarel.AlnoNex
                 Repeater repeater = null;
                 foreach (Control control in this.Controls)
                 {
-                    bool flag2 = control is RadioButton && ((RadioButton)control).Checked;
-                    if (flag2)
+                    if (control is RadioButton && ((RadioButton)control).Checked)
                     {
                         repeater = this.getRepeater((uint)control.Tag);
                     }
                 }
-                bool flag3 = repeater == null;
-                if (flag3)
+                if (repeater == null)
                 {
                     result = null;
                 }
                 else
                 {
-                    repeater.SollReapeaternumer = Repeaternummer;
+                    repeater.SollRepeaternummer = Repeaternummer;
                     this.timer_SetRepeaterInfo.Start();
                     // The send timer ticks only through the message loop, so the loop pumps
                     // messages until the timer stops itself. That happens when all valid repeaters
@@ -312,8 +262,7 @@ namespace Seldarel.AlnoNex
                         Application.DoEvents();
                         Thread.Sleep(100);
                     }
-                    bool flag4 = repeater.IstRepeaternummer != Repeaternummer;
-                    if (flag4)
+                    if (repeater.IstRepeaternummer != Repeaternummer)
                     {
                         result = null;
                     }
@@ -326,16 +275,15 @@ namespace Seldarel.AlnoNex
             return result;
         }
 
-        private bool numericUpDown_Reapeaternumer_Enabled { 
+        private bool numericUpDown_Repeaternummer_Enabled { 
             set
             {
                 foreach (Control control in this.Controls)
                 {
                     // An exact type match leaves subclasses of NumericUpDown untouched.
-                    bool flag = control.GetType() == typeof(NumericUpDown);
-                    if (flag)
+                    if (control.GetType() == typeof(NumericUpDown))
                     {
-                        ((NumericUpDown)control).Enabled = value;
+                        control.Enabled = value;
                     }
                 }
             }
@@ -345,8 +293,7 @@ namespace Seldarel.AlnoNex
         {
             foreach (Control control in this.Controls)
             {
-                bool flag = control.GetType() == typeof(RadioButton);
-                if (flag)
+                if (control.GetType() == typeof(RadioButton))
                 {
                     ((RadioButton)control).Checked = false;
                 }
@@ -360,8 +307,7 @@ namespace Seldarel.AlnoNex
             {
                 // Controls are found by a name that embeds the serial number string. Only the
                 // first match is updated.
-                bool flag = control.Name == "label_IstRepeaternummer_" + text;
-                if (flag)
+                if (control.Name == "label_IstRepeaternummer_" + text)
                 {
                     control.Text = Repeaternummer.ToString();
                     break;
@@ -387,16 +333,16 @@ namespace Seldarel.AlnoNex
             numericUpDown.Location = new Point(135, 40 + Form_Repeater.RepeaterList.Count * 26);
             // Soll values the user can pick are 0..7.
             numericUpDown.Maximum = 7m;
-            numericUpDown.Name = "numericUpDown_Reapeaternumer_" + Modul.SeriennummerToString(Seriennummer, false);
+            numericUpDown.Name = "numericUpDown_Repeaternummer_" + Modul.SeriennummerToString(Seriennummer, false);
             numericUpDown.Size = new Size(38, 20);
             numericUpDown.TabIndex = 3;
             numericUpDown.Tag = Seriennummer;
             // Value is set before the handler is attached, so the initial value does not count as
             // a user change.
-            numericUpDown.Value = (decimal)Repeaternummer;
+            numericUpDown.Value = Repeaternummer;
             // Until RepeaterInfo adds the entry after this returns, the handler finds no matching
             // serial number and changes nothing.
-            numericUpDown.ValueChanged += new EventHandler(this.numericUpDown_Reapeaternumer_ValueChanged);
+            numericUpDown.ValueChanged += new EventHandler(this.numericUpDown_Repeaternummer_ValueChanged);
             numericUpDown.Enabled = true;
             // Rows added while the dialog is open follow the current mode for up-down and radio
             // visibility.
@@ -434,8 +380,7 @@ namespace Seldarel.AlnoNex
         {
             foreach (Repeater repeater in Form_Repeater.RepeaterList)
             {
-                bool flag = repeater.Seriennummer == Seriennummer;
-                if (flag)
+                if (repeater.Seriennummer == Seriennummer)
                 {
                     return repeater;
                 }
@@ -443,20 +388,16 @@ namespace Seldarel.AlnoNex
             return null;
         }
 
-        private void numericUpDown_Reapeaternumer_ValueChanged(object sender, EventArgs e)
+        private void numericUpDown_Repeaternummer_ValueChanged(object sender, EventArgs e)
         {
             NumericUpDown numericUpDown = (NumericUpDown)sender;
             // Tag holds the serial number as a boxed uint.
             uint seriennummer = (uint)numericUpDown.Tag;
-            Repeater repeater = new Repeater();
             for (int i = 0; i < Form_Repeater.RepeaterList.Count; i++)
             {
-                bool flag = Form_Repeater.RepeaterList[i].Seriennummer == seriennummer;
-                if (flag)
+                if (Form_Repeater.RepeaterList[i].Seriennummer == seriennummer)
                 {
-                    Repeater repeater2 = Form_Repeater.RepeaterList[i];
-                    repeater2.SollReapeaternumer = (byte)numericUpDown.Value;
-                    Form_Repeater.RepeaterList[i] = repeater2;
+                    Form_Repeater.RepeaterList[i].SollRepeaternummer = (byte)numericUpDown.Value;
                     this.checkValid();
                     break;
                 }
@@ -466,8 +407,7 @@ namespace Seldarel.AlnoNex
         private void timer_GetRepeaterInfo_Tick(object sender, EventArgs e)
         {
             // Without Global.TTP no request is sent, but the staleness check below still runs.
-            bool flag = Global.TTP != null;
-            if (flag)
+            if (Global.TTP != null)
             {
                 Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecINF, uint.MaxValue, 0, byte.MaxValue, false);
                 Global.debug("Requesting Repeater Info");
@@ -476,15 +416,13 @@ namespace Seldarel.AlnoNex
             {
                 // A valid repeater with no report for 2 minutes is marked invalid and its controls
                 // are disabled. At 5000 ms per tick, that is 24 ticks.
-                bool flag2 = Form_Repeater.RepeaterList[i].LastSeen.AddMinutes(2.0) < DateTime.UtcNow && Form_Repeater.RepeaterList[i].Valid;
-                if (flag2)
+                if (Form_Repeater.RepeaterList[i].LastSeen.AddMinutes(2.0) < DateTime.UtcNow && Form_Repeater.RepeaterList[i].Valid)
                 {
                     Repeater repeater = Form_Repeater.RepeaterList[i];
                     string value = Modul.SeriennummerToString(repeater.Seriennummer, false);
                     foreach (Control control in this.Controls)
                     {
-                        bool flag3 = control.Name.Contains(value);
-                        if (flag3)
+                        if (control.Name.Contains(value))
                         {
                             control.Enabled = false;
                         }
@@ -498,22 +436,13 @@ namespace Seldarel.AlnoNex
 
         internal void RepeaterInfo(uint Seriennummer, byte Repeaternummer, string Firmwareversion)
         {
-            Global.debug(string.Concat(new object[]
-            {
-                "RepeaterInfo : ",
-                Modul.SeriennummerToString(Seriennummer, false),
-                " RepNum = ",
-                Repeaternummer,
-                " Firmware = ",
-                Firmwareversion
-            }));
+            Global.debug("RepeaterInfo : " + Modul.SeriennummerToString(Seriennummer, false) + " RepNum = " + Repeaternummer + " Firmware = " + Firmwareversion);
             // Calls from another thread are re-posted to the UI thread. If the check or
             // BeginInvoke throws, the exception is only logged and processing continues on the
             // calling thread.
             try
             {
-                bool invokeRequired = base.InvokeRequired;
-                if (invokeRequired)
+                if (base.InvokeRequired)
                 {
                     base.BeginInvoke(new Form_Repeater.RepeaterInfo_delegate(this.RepeaterInfo), new object[]
                     {
@@ -531,8 +460,7 @@ namespace Seldarel.AlnoNex
             Repeater repeater = new Repeater();
             for (int i = 0; i < Form_Repeater.RepeaterList.Count; i++)
             {
-                bool flag = Form_Repeater.RepeaterList[i].Seriennummer == Seriennummer;
-                if (flag)
+                if (Form_Repeater.RepeaterList[i].Seriennummer == Seriennummer)
                 {
                     repeater = Form_Repeater.RepeaterList[i];
                     repeater.IstRepeaternummer = Repeaternummer;
@@ -540,15 +468,13 @@ namespace Seldarel.AlnoNex
                     repeater.LastSeen = DateTime.UtcNow;
                     // Only a repeater coming back from Valid == false has its controls re-enabled
                     // and the duplicate colouring recomputed.
-                    bool flag2 = !repeater.Valid;
-                    if (flag2)
+                    if (!repeater.Valid)
                     {
                         repeater.Valid = true;
                         string value = Modul.SeriennummerToString(Form_Repeater.RepeaterList[i].Seriennummer, false);
                         foreach (Control control in this.Controls)
                         {
-                            bool flag3 = control.Name.Contains(value);
-                            if (flag3)
+                            if (control.Name.Contains(value))
                             {
                                 control.Enabled = true;
                             }
@@ -566,7 +492,7 @@ namespace Seldarel.AlnoNex
             repeater.IstRepeaternummer = Repeaternummer;
             // Soll starts equal to the reported number, so nothing is sent for this repeater until
             // the user changes it.
-            repeater.SollReapeaternumer = Repeaternummer;
+            repeater.SollRepeaternummer = Repeaternummer;
             repeater.LastSeen = DateTime.UtcNow;
             repeater.FirmwareVersion = Firmwareversion;
             repeater.Valid = true;
@@ -594,43 +520,30 @@ namespace Seldarel.AlnoNex
         /// </summary>
         private void timer_SetRepeaterInfo_Tick(object sender, EventArgs e)
         {
-            bool flag = false;
-            byte setRepeaterInfoTryCount = this.SetRepeaterInfoTryCount;
-            this.SetRepeaterInfoTryCount = (byte)(setRepeaterInfoTryCount - 1);
-            bool flag2 = setRepeaterInfoTryCount == 0;
-            if (flag2)
+            bool sent = false;
+            if (this.SetRepeaterInfoTryCount-- == 0)
             {
                 this.timer_SetRepeaterInfo.Stop();
                 string text = language.Form_Repeater_Uebertragungsfehler_Konfiguration + "\n\r";
-                bool flag3 = false;
+                bool failed = false;
                 int i = 0;
                 while (i < Form_Repeater.RepeaterList.Count)
                 {
-                    bool flag4 = Form_Repeater.RepeaterList[i].IstRepeaternummer != Form_Repeater.RepeaterList[i].SollReapeaternumer && Form_Repeater.RepeaterList[i].Valid;
-                    if (flag4)
+                    if (Form_Repeater.RepeaterList[i].IstRepeaternummer != Form_Repeater.RepeaterList[i].SollRepeaternummer && Form_Repeater.RepeaterList[i].Valid)
                     {
-                        text = string.Concat(new string[]
-                        {
-                            text,
-                            "\n\r",
-                            language.Form_Repeater_Uebertragungsfehler_Modul.Replace("<Seriennummer>", Modul.SeriennummerToString(Form_Repeater.RepeaterList[i].Seriennummer, false)).Replace("<Soll>", Form_Repeater.RepeaterList[i].SollReapeaternumer.ToString() + "\t").Replace("<Ist>", Form_Repeater.RepeaterList[i].IstRepeaternummer.ToString()),
-                            "\n\r"
-                        });
+                        text += "\n\r" + language.Form_Repeater_Uebertragungsfehler_Modul.Replace("<Seriennummer>", Modul.SeriennummerToString(Form_Repeater.RepeaterList[i].Seriennummer, false)).Replace("<Soll>", Form_Repeater.RepeaterList[i].SollRepeaternummer.ToString() + "\t").Replace("<Ist>", Form_Repeater.RepeaterList[i].IstRepeaternummer.ToString()) + "\n\r";
                         // A mismatch with Soll 0 adds the extra local-only note to the message.
-                        bool flag5 = Form_Repeater.RepeaterList[i].SollReapeaternumer == 0;
-                        if (flag5)
+                        if (Form_Repeater.RepeaterList[i].SollRepeaternummer == 0)
                         {
                             text = text + language.Form_Repeater_Uebertragungsfehler_nur_lokal + "\n\r";
                         }
-                        flag3 = true;
+                        failed = true;
                     }
                     i++;
                 }
-                bool flag6 = flag3;
-                if (flag6)
+                if (failed)
                 {
-                    bool flag7 = MessageBox.Show(text, language.Form_Repeater_Uebertragungsfehler, MessageBoxButtons.RetryCancel, MessageBoxIcon.Hand) == DialogResult.Cancel;
-                    if (flag7)
+                    if (MessageBox.Show(text, language.Form_Repeater_Uebertragungsfehler, MessageBoxButtons.RetryCancel, MessageBoxIcon.Hand) == DialogResult.Cancel)
                     {
                         Global.TTPSignalState(false);
                         return;
@@ -648,29 +561,25 @@ namespace Seldarel.AlnoNex
             }
             for (int j = 0; j < Form_Repeater.RepeaterList.Count; j++)
             {
-                bool flag8 = Form_Repeater.RepeaterList[j].IstRepeaternummer != Form_Repeater.RepeaterList[j].SollReapeaternumer && Form_Repeater.RepeaterList[j].Valid;
-                if (flag8)
+                if (Form_Repeater.RepeaterList[j].IstRepeaternummer != Form_Repeater.RepeaterList[j].SollRepeaternummer && Form_Repeater.RepeaterList[j].Valid)
                 {
-                    bool flag9 = Form_Repeater.RepeaterList[j].SollReapeaternumer == 0;
-                    if (flag9)
+                    if (Form_Repeater.RepeaterList[j].SollRepeaternummer == 0)
                     {
-                        Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecNVW, Form_Repeater.RepeaterList[j].Seriennummer, (ushort)Form_Repeater.RepeaterList[j].SollReapeaternumer, 6, true);
+                        Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecNVW, Form_Repeater.RepeaterList[j].Seriennummer, Form_Repeater.RepeaterList[j].SollRepeaternummer, 6, true);
                     }
                     else
                     {
-                        Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecNVW, Form_Repeater.RepeaterList[j].Seriennummer, (ushort)Form_Repeater.RepeaterList[j].SollReapeaternumer, 134, true);
+                        Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecNVW, Form_Repeater.RepeaterList[j].Seriennummer, Form_Repeater.RepeaterList[j].SollRepeaternummer, 134, true);
                     }
-                    flag = true;
+                    sent = true;
                 }
             }
-            bool flag10 = !flag;
-            if (flag10)
+            if (!sent)
             {
                 this.timer_SetRepeaterInfo.Stop();
                 // The first tick leaves the counter at 4. So success is signalled only when at
                 // least one send round happened before everything matched.
-                bool flag11 = this.SetRepeaterInfoTryCount < 4;
-                if (flag11)
+                if (this.SetRepeaterInfoTryCount < 4)
                 {
                     Global.TTPSignalState(true);
                 }
@@ -678,8 +587,7 @@ namespace Seldarel.AlnoNex
             }
             // Requesting repeater info after each send round lets RepeaterInfo refresh Ist before
             // the next comparison 2500 ms later.
-            bool flag12 = Global.TTP != null;
-            if (flag12)
+            if (Global.TTP != null)
             {
                 Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecINF, uint.MaxValue, 0, byte.MaxValue, false);
                 Global.debug("Requesting Repeater Info");
@@ -694,43 +602,39 @@ namespace Seldarel.AlnoNex
         {
             for (int i = 0; i < Form_Repeater.RepeaterList.Count; i++)
             {
-                bool flag = false;
-                bool valid = Form_Repeater.RepeaterList[i].Valid;
-                if (valid)
+                bool duplicate = false;
+                if (Form_Repeater.RepeaterList[i].Valid)
                 {
                     for (int j = 0; j < Form_Repeater.RepeaterList.Count; j++)
                     {
-                        bool flag2 = i != j && Form_Repeater.RepeaterList[j].Valid && Form_Repeater.RepeaterList[i].SollReapeaternumer == Form_Repeater.RepeaterList[j].SollReapeaternumer;
-                        if (flag2)
+                        if (i != j && Form_Repeater.RepeaterList[j].Valid && Form_Repeater.RepeaterList[i].SollRepeaternummer == Form_Repeater.RepeaterList[j].SollRepeaternummer)
                         {
                             // Red is fixed and green is Soll * 20, so each duplicate group gets
                             // its own hue. For example, Soll 3 gives (255, 60, 0). Green stays
                             // within 0..255 only for Soll up to 12; the up-down caps user values
                             // at 7.
-                            this.SetNumericUpDown_Reapeaternumer(Form_Repeater.RepeaterList[i].Seriennummer, Color.FromArgb(255, (int)(Form_Repeater.RepeaterList[i].SollReapeaternumer * 20), 0));
-                            flag = true;
+                            this.SetNumericUpDown_Repeaternummer(Form_Repeater.RepeaterList[i].Seriennummer, Color.FromArgb(255, Form_Repeater.RepeaterList[i].SollRepeaternummer * 20, 0));
+                            duplicate = true;
                         }
                     }
-                    bool flag3 = !flag;
-                    if (flag3)
+                    if (!duplicate)
                     {
-                        this.SetNumericUpDown_Reapeaternumer(Form_Repeater.RepeaterList[i].Seriennummer, SystemColors.Window);
+                        this.SetNumericUpDown_Repeaternummer(Form_Repeater.RepeaterList[i].Seriennummer, SystemColors.Window);
                     }
                 }
                 else
                 {
-                    this.SetNumericUpDown_Reapeaternumer(Form_Repeater.RepeaterList[i].Seriennummer, SystemColors.Window);
+                    this.SetNumericUpDown_Repeaternummer(Form_Repeater.RepeaterList[i].Seriennummer, SystemColors.Window);
                 }
             }
         }
 
-        private void SetNumericUpDown_Reapeaternumer(uint Seriennummer, Color color)
+        private void SetNumericUpDown_Repeaternummer(uint Seriennummer, Color color)
         {
             string value = Modul.SeriennummerToString(Seriennummer, false);
             foreach (Control control in this.Controls)
             {
-                bool flag = control.Name == "numericUpDown_Reapeaternumer_" + value;
-                if (flag)
+                if (control.Name == "numericUpDown_Repeaternummer_" + value)
                 {
                     control.BackColor = color;
                 }

@@ -22,9 +22,9 @@ namespace AlnoNex.Tests
             app.Click(() => ProgramWindow.Raise(app.Form.toolStripStatusLabel_TTPstatus, "OnDoubleClick", System.EventArgs.Empty));
             Form dialog = app.WaitForWindow(f => f is Form_Repeater);
             string first = Modul.SeriennummerToString(2000001, false), second = Modul.SeriennummerToString(2000002, false);
-            Assert.True(Device.Eventually(() => app.Ui(() => dialog.Controls.ContainsKey("numericUpDown_Reapeaternumer_" + second))));
-            NumericUpDown firstNumber = app.Ui(() => (NumericUpDown)dialog.Controls["numericUpDown_Reapeaternumer_" + first]);
-            NumericUpDown secondNumber = app.Ui(() => (NumericUpDown)dialog.Controls["numericUpDown_Reapeaternumer_" + second]);
+            Assert.True(Device.Eventually(() => app.Ui(() => dialog.Controls.ContainsKey("numericUpDown_Repeaternummer_" + second))));
+            NumericUpDown firstNumber = app.Ui(() => (NumericUpDown)dialog.Controls["numericUpDown_Repeaternummer_" + first]);
+            NumericUpDown secondNumber = app.Ui(() => (NumericUpDown)dialog.Controls["numericUpDown_Repeaternummer_" + second]);
             Assert.True(app.Ui(() => dialog.Controls.Cast<Control>().Any(c => c.Visible && c.Text.Contains("Soll"))));
 
             app.Ui(() => { firstNumber.Value = 4; secondNumber.Value = 4; });
