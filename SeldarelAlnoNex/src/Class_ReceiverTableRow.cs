@@ -7,8 +7,6 @@ namespace Seldarel.AlnoNex
 {
     class Class_ReceiverTableRow : INotifyPropertyChanged
     {
-        private PropertyChangedEventHandler _PropertyChanged;
-
         public static DateTime LastTimestamp = DateTime.MinValue;
 
         public static string TabCol_ID = "TabCol_ID";
@@ -25,19 +23,13 @@ namespace Seldarel.AlnoNex
 
         private byte _FirmwareLo;
 
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            // The compare-exchange loop retries until no other thread changed the handler list
-            // between the read and the write. This keeps subscribe and unsubscribe lock-free.
-            add { PropertyChangedEventHandler oldHandler; PropertyChangedEventHandler newHandler; do { oldHandler = _PropertyChanged; newHandler = (PropertyChangedEventHandler)Delegate.Combine(oldHandler, value); } while (System.Threading.Interlocked.CompareExchange(ref _PropertyChanged, newHandler, oldHandler) != oldHandler); }
-            remove { PropertyChangedEventHandler oldHandler; PropertyChangedEventHandler newHandler; do { oldHandler = _PropertyChanged; newHandler = (PropertyChangedEventHandler)Delegate.Remove(oldHandler, value); } while (System.Threading.Interlocked.CompareExchange(ref _PropertyChanged, newHandler, oldHandler) != oldHandler); }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         private void NotifyPropertyChanged(string name)
         {
-            if (_PropertyChanged != null)
+            if (PropertyChanged != null)
             {
-                _PropertyChanged(this, new PropertyChangedEventArgs(name));
+                PropertyChanged(this, new PropertyChangedEventArgs(name));
             }
         }
 

@@ -16,11 +16,9 @@ namespace Seldarel.AlnoNex.Properties
         {
             get
             {
-                bool flag = object.ReferenceEquals(Resources.resourceMan, null);
-                if (flag)
+                if (object.ReferenceEquals(Resources.resourceMan, null))
                 {
-                    ResourceManager resourceManager = new ResourceManager("Seldarel.AlnoNex.Properties.Resources", typeof(Resources).Assembly);
-                    Resources.resourceMan = resourceManager;
+                    Resources.resourceMan = new ResourceManager("Seldarel.AlnoNex.Properties.Resources", typeof(Resources).Assembly);
                 }
                 return Resources.resourceMan;
             }
