@@ -503,7 +503,7 @@ namespace Seldarel.AlnoNex
 				{
 					// Called from other threads; the status strip is updated only on its own UI
 					// thread.
-					statusStrip_main.BeginInvoke(new actionChangeCallback_delgate(actionChangeCallback), sender, e);
+					statusStrip_main.BeginInvoke(new actionChangeCallback_delegate(actionChangeCallback), sender, e);
 				}
 				catch (Exception ee)
 				{
@@ -590,16 +590,14 @@ namespace Seldarel.AlnoNex
 			new Thread(() => MyMessageBox(text, caption, buttons, icon)).Start();
 		}
 
-		private static void MyMessageBox(object text, object caption, object buttons, object icon)
+		private static void MyMessageBox(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
 		{
-			MethodInvoker showMsg = null;
-
 			if (Form_Main == null)
-				MessageBox.Show((string)text, (string)caption, (MessageBoxButtons)buttons, (MessageBoxIcon)icon);
+				MessageBox.Show(text, caption, buttons, icon);
 			else if (Form_Main.InvokeRequired)
-				Form_Main.BeginInvoke(showMsg ?? (showMsg = () => { MessageBox.Show(Form_Main, (string)text, (string)caption, (MessageBoxButtons)buttons, (MessageBoxIcon)icon); }));
+				Form_Main.BeginInvoke(new MethodInvoker(() => { MessageBox.Show(Form_Main, text, caption, buttons, icon); }));
 			else
-				MessageBox.Show(Form_Main, (string)text, (string)caption, (MessageBoxButtons)buttons, (MessageBoxIcon)icon);
+				MessageBox.Show(Form_Main, text, caption, buttons, icon);
 		}
 		#endregion
 
@@ -719,7 +717,7 @@ namespace Seldarel.AlnoNex
 			try { return Math.Round(Grad, decimals); }
 			catch { }
 
-			return Grad = double.NaN;
+			return double.NaN;
 		}
 
 		public static string ToLocalTemperatureString(double Grad, byte decimals = 1)
@@ -783,7 +781,7 @@ namespace Seldarel.AlnoNex
 			try { return Math.Round(GradX, decimals); }
 			catch { }
 
-			return GradX = double.NaN;
+			return double.NaN;
 		}
 
 		public static string LocalTemperatureUnit
@@ -1135,7 +1133,7 @@ namespace Seldarel.AlnoNex
 			{
 				try
 				{
-					mTextBox_debug.BeginInvoke(new InvokeDebug_delgate(InvokeDebug), Msg);
+					mTextBox_debug.BeginInvoke(new InvokeDebug_delegate(InvokeDebug), Msg);
 				}
 				catch (Exception e)
 				{
@@ -1340,8 +1338,7 @@ namespace Seldarel.AlnoNex
 				int Start = Environment.CommandLine.ToUpper().IndexOf("-COM") + 4;
 
 				//	Offset bis nach evtl. Leerzeichen
-				int i = 0;
-				while (Start + i < Environment.CommandLine.Length && (Environment.CommandLine[Start] == ' '))
+				while (Start < Environment.CommandLine.Length && (Environment.CommandLine[Start] == ' '))
 					++Start;
 
 				//	Länge der folgenden Zahl
@@ -1613,9 +1610,9 @@ namespace Seldarel.AlnoNex
 
 		#endregion
 
-		private delegate void InvokeDebug_delgate(string Msg);
+		private delegate void InvokeDebug_delegate(string Msg);
 
-		private delegate void actionChangeCallback_delgate(object sender, EventArgs e);
+		private delegate void actionChangeCallback_delegate(object sender, EventArgs e);
 
 		public delegate void parseProtokol_delegate(MessageReceived_EventArgs Message);
 

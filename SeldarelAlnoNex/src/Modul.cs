@@ -8,7 +8,7 @@ namespace Seldarel.AlnoNex
 		public static uint StringToSeriennummer(string txt)
 		{
 			uint Seriennummer = 0;
-			uint harwareType = 0;
+			uint hardwareType = 0;
 
 			try {
 				if (txt.Length == 0) {
@@ -21,18 +21,18 @@ namespace Seldarel.AlnoNex
 				String[] parts = txt.Split(new string[] { Separator }, StringSplitOptions.None);
 				if (parts.Length == 1 && txt.Contains(".")) parts = txt.Split(".".ToArray(), StringSplitOptions.None);
 				if (parts.Length == 4 || parts.Length == 2) {
-					harwareType = 1;
+					hardwareType = 1;
 				}
 				foreach (String s in parts) {
 					uint num = 0;
 					if (!uint.TryParse(s, out num)) {
 						return 0;
 					}
-					if (harwareType == 1) {
+					if (hardwareType == 1) {
 						if (num > 8) return 0;
 						// After this the value is no longer 1, so the later groups go into the
 						// number.
-						harwareType = ((uint)(num << 28));
+						hardwareType = num << 28;
 					} else {
 						Seriennummer *= 1000;
 						Seriennummer += num;
@@ -42,7 +42,7 @@ namespace Seldarel.AlnoNex
 			catch (Exception ex) {
 				Global.debug(ex);
 			}
-			return (harwareType + Seriennummer);
+			return (hardwareType + Seriennummer);
 		}
 
 		public static String SeriennummerToString(UInt32 Seriennummer, bool leadZero = false)
