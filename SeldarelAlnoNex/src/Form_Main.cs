@@ -117,17 +117,17 @@ namespace Seldarel.AlnoNex
         private Class_ReceiverTableRow ReceiverTabContains(UInt32 Seriennummer)
         {
             string Serial = Modul.SeriennummerToString(Seriennummer, false);
-            foreach (Class_ReceiverTableRow ender in ReceiverTab)
-                if (ender.Seriennummer == Serial)
-                    return ender;
+            foreach (Class_ReceiverTableRow receiver in ReceiverTab)
+                if (receiver.Seriennummer == Serial)
+                    return receiver;
             return null;
         }
 
         private Class_ModuleTableRow ModulTabContains(string Seriennummer)
         {
-            foreach (Class_ModuleTableRow ender in ModuleTab)
-                if (ender.Seriennummer == Seriennummer)
-                    return ender;
+            foreach (Class_ModuleTableRow module in ModuleTab)
+                if (module.Seriennummer == Seriennummer)
+                    return module;
             return null;
         }
 
@@ -170,7 +170,7 @@ namespace Seldarel.AlnoNex
                                 // Serial numbers span two registers, low word first. Example: Data
                                 // = {0x5678, 0x1234} gives 0x12345678. A zero serial marks an
                                 // empty slot.
-                                UInt32 SNr = (UInt32)(Data[0] + (UInt32)(Data[1] << 16));
+                                UInt32 SNr = Data[0] + (UInt32)(Data[1] << 16);
                                 if (SNr == 0 && EmptyPos == -1)
                                     EmptyPos = i;
                                 if (SNr == Seriennummer)
@@ -199,8 +199,8 @@ namespace Seldarel.AlnoNex
             }
 
             bool FwOK = true;
-            foreach (Class_ReceiverTableRow ender in this.ReceiverTab)
-                if (ender.Update)
+            foreach (Class_ReceiverTableRow receiver in this.ReceiverTab)
+                if (receiver.Update)
                     FwOK = false;
             // The battery tab is shown only while no receiver needs a firmware update. TabPages
             // cannot hide a page, so it is removed and later re-added from the backup reference.
@@ -260,7 +260,7 @@ namespace Seldarel.AlnoNex
         {
             // Broadcast info request to all devices (address uint.MaxValue). Replies arrive
             // through parseProtokol as eINF.
-            Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecINF, uint.MaxValue, 0, 255, false);
+            Global.TTP.SendMessageRF(Class_TTP.PTYPE.ecINF, uint.MaxValue, 0, byte.MaxValue, false);
         }
 
         private void toolStripStatusLabel_TTPstatus_DoubleClick(object sender, EventArgs e)
@@ -283,9 +283,9 @@ namespace Seldarel.AlnoNex
                 return;
             if (!row.Update)
                 return;
-            Form_FirmwaredownloadTTx descrForm = new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTRE, "");
-            descrForm.ShowDialog();
-            descrForm.Dispose();
+            Form_FirmwaredownloadTTx downloadForm = new Form_FirmwaredownloadTTx(Form_FirmwaredownloadTTx.TTTyp.TTRE, "");
+            downloadForm.ShowDialog();
+            downloadForm.Dispose();
         }
 
         int ReadOutBreak = 0;
@@ -353,7 +353,7 @@ namespace Seldarel.AlnoNex
                                     continue;
                                 }
                                 Nerrs++;
-                                UInt32 snr = (UInt32)(Data[0] + (UInt32)(Data[1] << 16));
+                                UInt32 snr = Data[0] + (UInt32)(Data[1] << 16);
                                 if (snr == 0)
                                 {
                                     backgroundWorker_ReadOut.ReportProgress((int)(100.0 * i / tot));
@@ -365,7 +365,7 @@ namespace Seldarel.AlnoNex
                                 }
                                 else
                                 {
-                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * i / tot), new Class_ModuleTableRow(SeriNr, (ushort)(200 + i * 10 + 7), snr, Data[7], (byte)((uint)Data[4] & 255)));
+                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * i / tot), new Class_ModuleTableRow(SeriNr, (ushort)(200 + i * 10 + 7), snr, Data[7], (byte)(Data[4] & 255)));
                                     Fails = 0;
                                 }
                                 // Holds here while a foreground operation has paused the readout.
@@ -397,7 +397,7 @@ namespace Seldarel.AlnoNex
                                     continue;
                                 }
                                 Nerrs++;
-                                UInt32 snr = (UInt32)(Data[0] + (UInt32)(Data[1] << 16));
+                                UInt32 snr = Data[0] + (UInt32)(Data[1] << 16);
                                 if (snr == 0)
                                 {
                                     backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 80) / tot));
@@ -406,7 +406,7 @@ namespace Seldarel.AlnoNex
                                 }
                                 else
                                 {
-                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 80) / tot), new Class_ModuleTableRow(SeriNr, (ushort)(2000 + i * 10 + 8), snr, Data[8], (byte)((uint)Data[4] & 255)));
+                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 80) / tot), new Class_ModuleTableRow(SeriNr, (ushort)(2000 + i * 10 + 8), snr, Data[8], (byte)(Data[4] & 255)));
                                     Fails = 0;
                                 }
                                 while (ReadOutBreak > 0)
@@ -436,7 +436,7 @@ namespace Seldarel.AlnoNex
                                     continue;
                                 }
                                 Nerrs++;
-                                UInt32 snr = (UInt32)(Data[0] + (UInt32)(Data[1] << 16));
+                                UInt32 snr = Data[0] + (UInt32)(Data[1] << 16);
                                 if (snr == 0)
                                 {
                                     backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 110) / tot));
@@ -445,7 +445,7 @@ namespace Seldarel.AlnoNex
                                 }
                                 else
                                 {
-                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 110) / tot), new Class_ModuleTableRow(SeriNr, (ushort)(2300 + i * 11 + 10), snr, Data[10], (byte)((uint)Data[4] & 255)));
+                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 110) / tot), new Class_ModuleTableRow(SeriNr, (ushort)(2300 + i * 11 + 10), snr, Data[10], (byte)(Data[4] & 255)));
                                     Fails = 0;
                                 }
                                 while (ReadOutBreak > 0)
@@ -476,7 +476,7 @@ namespace Seldarel.AlnoNex
                                     continue;
                                 }
                                 Nerrs++;
-                                UInt32 snr = (UInt32)(Data[0] + (UInt32)(Data[1] << 16));
+                                UInt32 snr = Data[0] + (UInt32)(Data[1] << 16);
                                 if (snr == 0)
                                 {
                                     backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 140) / tot));
@@ -485,7 +485,7 @@ namespace Seldarel.AlnoNex
                                 }
                                 else
                                 {
-                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 140) / tot), new Class_ModuleTableRow(SeriNr, (ushort)(3000 + i * 20 + 2), snr, Data[2], (byte)((uint)Data[6] & 255)));
+                                    backgroundWorker_ReadOut.ReportProgress((int)(100.0 * (i + 140) / tot), new Class_ModuleTableRow(SeriNr, (ushort)(3000 + i * 20 + 2), snr, Data[2], (byte)(Data[6] & 255)));
                                     Fails = 0;
                                 }
                                 while (ReadOutBreak > 0)
@@ -606,7 +606,7 @@ namespace Seldarel.AlnoNex
                 }
 
                 // reset anzahlBatteriewechsel
-                Global.TTP.WriteNV((ushort)0, 9, ref SeriNr, Class_TTP.KANAL.INDUKTIVSCHNITTSTELLE);
+                Global.TTP.WriteNV(0, 9, ref SeriNr, Class_TTP.KANAL.INDUKTIVSCHNITTSTELLE);
 
                 // schreibe tmpBatterieStartdatum in Receiver
                 while (!Global.TTP.WriteAdr(mitem.ReceiverID, mitem.ModbusStartDateAddr, new ushort[] { StartDate }))
