@@ -35,7 +35,6 @@ namespace TTR_Download
         {
             
             Assembly assembly = Assembly.GetExecutingAssembly();
-            FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(assembly.Location);
 
             Version ver = assembly.GetName().Version;
             DateTime buildTime = new DateTime(2000, 1, 1).AddDays(ver.Build).AddSeconds(ver.Revision * 2);
@@ -83,7 +82,7 @@ namespace TTR_Download
             if (openFileDialog_Firmwaredatei.ShowDialog() == DialogResult.Cancel)
                 return;
 
-            textBox_Firmwaredatei.Text = (string)openFileDialog_Firmwaredatei.FileName;
+            textBox_Firmwaredatei.Text = openFileDialog_Firmwaredatei.FileName;
         }
 
         private void textBox_Firmwaredatei_TextChanged(object sender, EventArgs e)
@@ -345,7 +344,7 @@ namespace TTR_Download
 
                 // Neu 14.05.2020
                 // Exit Full Flash
-                byte[] bytes = new byte[] { STX, STX, (byte)(240), DLE, ETX };
+                byte[] bytes = new byte[] { STX, STX, 240, DLE, ETX };
                 // Sends a framed command with 240 between STX and DLE/ETX before the 8 s wait for
                 // the device to restart; reopening sooner would lose the first lines.
                 port.Write(bytes, 0, 5);
